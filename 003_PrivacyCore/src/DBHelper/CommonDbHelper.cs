@@ -1,0 +1,154 @@
+using Microsoft.Win32;
+using PrivacyCore.Helper;
+using PrivacyCore.Models.Constants;
+using System;
+using System.Data.SQLite;
+using System.Data.SqlServerCe;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Web;
+
+namespace PrivacyCore.DBHelper
+{
+    [ComVisible(true)]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [Guid("27740440-176F-4792-952E-DE7FB600F05D")]
+    public class CommonDbHelper
+    {
+        private Generic Generic;
+
+        public CommonDbHelper(Generic generic)
+        {
+            Generic = generic;
+        }
+
+
+        /// <summary>
+        /// Read again on every access, so connection string changes take effect without re-creating
+        /// this helper.
+        /// </summary>
+        private static string cString
+        {
+            get { return PrivacyCore.Instance.CommonHelper.GetDBConnectionString(); }
+        }
+
+        /// <summary>
+        /// Brackets the identifier and doubles any closing bracket. Example: "a]b" becomes
+        /// "[a]]b]".
+        /// </summary>
+        private static string QuoteName(string name)
+        {
+            return "[" + name.Replace("]", "]]") + "]";
+        }
+
+        /// <summary>
+        /// Alters the column only when its current type equals currentdatatype. The new type is
+        /// concatenated into the SQL, so it is limited to letters, digits, underscore, parentheses,
+        /// comma and space. Returns false on no change or any error.
+        /// </summary>
+        public bool AlterTableColumn(string table, string column, string currentdatatype, string changedatatype)
+        {
+            int success = 0;
+            try
+            {
+                using (SqlCeConnection conn = new SqlCeConnection(cString))
+                {
+                    conn.Open();
+                    SqlCeCommand dbcmd = conn.CreateCommand();
+                    dbcmd.CommandText = "SELECT data_type FROM information_schema.columns WHERE table_name=@tableName and column_name=@columnName";
+                    dbcmd.Parameters.AddWithValue("@tableName", table);
+                    dbcmd.Parameters.AddWithValue("@columnName", column);
+                    string datatype = Convert.ToString(dbcmd.ExecuteScalar());
+                    if (!string.IsNullOrEmpty(datatype))
+                    {
+                        if (datatype == currentdatatype && changedatatype != null && Regex.IsMatch(changedatatype, @"^[A-Za-z0-9_(), ]+$"))
+                        {
+                            dbcmd.CommandText =
+                           "ALTER TABLE " + QuoteName(table) + " ALTER COLUMN " +
+                           QuoteName(column) + " " + changedatatype + " NULL";
+                            success = dbcmd.ExecuteNonQuery();
+                        }
+                    }
+
+                    dbcmd.Dispose();
+                    conn.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                PrivacyCore.Instance.LogHelper.Logger.Error(ex);
+            }
+
+            return success > 0 ? true : false;
+        }
+
+
+
+        /// <summary>
+        /// Runs in the background and returns at once. Exceptions inside the task are not caught by
+        /// this try. A count of zero or less deletes nothing.
+        /// </summary>
+        public void ClearOldRecords()
+        {
+            try
+            {
+                Task.Factory.StartNew(() =>
+                {
+                    int months = PrivacyCore.Instance.GetMonthCountToDeleteOldData();
+                    if (months > 0)
+                    {
+                        // Keeps the current month as one of the retained months. Example: a count
+                        // of 3 on 15 May gives a cutoff of 1 March, so March, April and May
+                        // remain.
+                        months--;
+                        var now = PrivacyCore.Instance.CommonHelper.GetNetworkTime();
+                        var backDt = now.AddMonths(-months);
+                        if (backDt.Day != 1)
+                            backDt = new DateTime(backDt.Year, backDt.Month, 1);
+                        DeleteRecords(backDt, "EllaLioEntries", "EllaLioEntryDate");
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                PrivacyCore.Instance.LogHelper.Logger.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// Deletes rows one by one while the reader is still open on the same command. Rows dated
+        /// on or after the cutoff's date are kept.
+        /// </summary>
+        public void DeleteRecords(DateTime backDt, string table, string column)
+        {
+            try
+            {
+                using (SqlCeConnection conn = new SqlCeConnection(cString))
+                {
+                    conn.Open();
+                    SqlCeCommand dbcmd = conn.CreateCommand();
+                    dbcmd.CommandText = string.Format(@"SELECT * FROM {0} ORDER BY {1} DESC", QuoteName(table), QuoteName(column));
+                    SqlCeDataReader reader = dbcmd.ExecuteReader();
+                    while (reader.Read())
+                    {
+                        DateTime tempDate = Extensions.EpochToLocalNoNull(reader[column]);
+                        if (tempDate.Date < backDt.Date)
+                        {
+                            var id = Convert.ToInt32(reader["ID"]);
+                            dbcmd.CommandText = string.Format(@"DELETE {0} WHERE ID=@id", QuoteName(table)) + id;
+                            dbcmd?.Parameters?.AddWithValue("@id" + id, id);
+                            dbcmd.ExecuteNonQuery();
+                        }
+                    }
+                    dbcmd?.Parameters?.Clear();
+                }
+            }
+            catch (Exception ex)
+            {
+                PrivacyCore.Instance.LogHelper.Logger.Error(ex);
+            }
+        }
+
+    }
+}

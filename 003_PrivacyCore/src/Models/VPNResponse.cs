@@ -1,0 +1,6 @@
+namespace PrivacyCore.Models
+{
+    public class VPNResponse
+    {
+    }
+}
