@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using System;
 using System.IO;
 using System.Linq;
@@ -200,7 +200,7 @@ namespace PrivacyAppHelper.Helper
                         // The first three calls pass false, which makes
                         // UpdateNativeMessagingRegistry open the 64-bit registry view explicitly.
                         nativeMessagingFilePath = GetNativeMessagingFilePath(BrowserNativeMessagingLocations.ChromeNativeMessagingFilePath, true);
-                        UpdateNativeMessagingRegistry(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Chrome), nativeMessagingFilePath, false);
+                        UpdateNativeMessagingRegistry(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.GoogleChrome), nativeMessagingFilePath, false);
 
                         nativeMessagingFilePath = string.Empty;
                         nativeMessagingFilePath = GetNativeMessagingFilePath(BrowserNativeMessagingLocations.OperaNativeMessagingFilePath, true);
@@ -208,13 +208,13 @@ namespace PrivacyAppHelper.Helper
 
                         nativeMessagingFilePath = string.Empty;
                         nativeMessagingFilePath = GetNativeMessagingFilePath(BrowserNativeMessagingLocations.FFNativeMessagingFilePath, true);
-                        UpdateNativeMessagingRegistry(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Firefox), nativeMessagingFilePath, false);
+                        UpdateNativeMessagingRegistry(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox), nativeMessagingFilePath, false);
 
                         if (isOSX64)
                         {
                             nativeMessagingFilePath = string.Empty;
                             nativeMessagingFilePath = GetNativeMessagingFilePath(BrowserNativeMessagingLocations.ChromeNativeMessagingFilePath, true);
-                            UpdateNativeMessagingRegistry(RegistryPath.ChromeNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Chrome), nativeMessagingFilePath, true);
+                            UpdateNativeMessagingRegistry(RegistryPath.ChromeNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.GoogleChrome), nativeMessagingFilePath, true);
 
                             nativeMessagingFilePath = string.Empty;
                             nativeMessagingFilePath = GetNativeMessagingFilePath(BrowserNativeMessagingLocations.OperaNativeMessagingFilePath, true);
@@ -222,29 +222,29 @@ namespace PrivacyAppHelper.Helper
 
                             nativeMessagingFilePath = string.Empty;
                             nativeMessagingFilePath = GetNativeMessagingFilePath(BrowserNativeMessagingLocations.FFNativeMessagingFilePath, true);
-                            UpdateNativeMessagingRegistry(RegistryPath.FirefoxNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Firefox), nativeMessagingFilePath, true);
+                            UpdateNativeMessagingRegistry(RegistryPath.FirefoxNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox), nativeMessagingFilePath, true);
                         }
                     }
                     else
                     {
                         // Removes the 64-bit view keys. The WOW64 keys are then removed through
                         // the default view, and finally the same paths under HKCU.
-                        DeleteNativeMessagingKeysInRegistry(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Chrome));
+                        DeleteNativeMessagingKeysInRegistry(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.GoogleChrome));
                         DeleteNativeMessagingKeysInRegistry(RegistryPath.OperaNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Opera));
-                        DeleteNativeMessagingKeysInRegistry(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Firefox));
+                        DeleteNativeMessagingKeysInRegistry(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox));
 
                         if (isOSX64)
                         {
-                            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(RegistryPath.ChromeNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Chrome), false);
+                            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(RegistryPath.ChromeNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.GoogleChrome), false);
                             Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(RegistryPath.OperaNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Opera), false);
-                            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(RegistryPath.FirefoxNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Firefox), false);
+                            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(RegistryPath.FirefoxNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox), false);
                         }
 
                         // Without the throwOnMissing flag these calls throw when a key is absent.
                         // The shared catch then skips the remaining HKCU deletions.
-                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Chrome));
+                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.GoogleChrome));
                         Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.OperaNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Opera));
-                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Firefox));
+                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox));
                     }
                 }
             }

@@ -6,7 +6,7 @@ using PrivacyCore.Models.Enum;
 #endregion
 
 using Newtonsoft.Json;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -54,10 +54,10 @@ namespace PrivacyAppHelper.Helper
             EnsureCommonDBEntries();
             switch (products)
             {
-                case Products.Velraren:
+                case Products.VelrarenAntiTrack:
                     EnsureVelrarenDBEntries();
                     break;
-                case Products.MIDALIN:
+                case Products.MIDALINAntiTrack:
                     EnsureAVGDBEntries();
                     break;
                 default:
@@ -77,13 +77,13 @@ namespace PrivacyAppHelper.Helper
                 // Edge and IE are added only for MIDALIN.
                 if (PrivacyCore.PrivacyCore.Instance.InterceptHelper.ResetUAInterceptForBrowsers())
                 {
-                    PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.Chrome);
+                    PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.GoogleChrome);
                     PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.Opera);
-                    PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.Firefox);
-                    if (Program.AppName == Products.MIDALIN)
+                    PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.MozillaFirefox);
+                    if (Program.AppName == Products.MIDALINAntiTrack)
                     {
-                        PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.Edge);
-                        PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.IE);
+                        PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.MicrosoftEdge);
+                        PrivacyCore.PrivacyCore.Instance?.InterceptHelper?.Save(string.Empty, string.Empty, false, false, false, Browsers.InternetExplorer);
                     }
                 }
                 
@@ -109,7 +109,7 @@ namespace PrivacyAppHelper.Helper
                     { ConfigKey.LastShownTrackingActivityID, "0" },
                     { ConfigKey.MinimizedAtStart, "False" },
                     { ConfigKey.TotalCookiesCleared, "0" },
-                    { ConfigKey.TrackingAttemptInterval, TrackingAttemptFrequency.MEDIUM.String() },
+                    { ConfigKey.TrackingAttemptInterval, TrackingAttemptFrequency.Medium.String() },
                     { ConfigKey.TrackingAttemptsBlocked_Month, "0" },
                     { ConfigKey.TrackingAttemptsBlocked_Today, "0" },
                     { ConfigKey.TrackingAttemptsBlocked_Total, "0" },

@@ -338,11 +338,11 @@ namespace antitrack_standalone_wpf
                 var previousLicenseDisabled = LicenseDisabled;
 
                 /* License */
-                if (PrivacyCore.PrivacyCore.Instance.Product == Products.AntiTrack)
+                if (PrivacyCore.PrivacyCore.Instance.Product == Products.VelrarenAntiTrack)
                 {
                     License = PrivacySDK.Lic.LicenseHelper.GetAntiTrackLicense();
                 }
-                else if (PrivacyCore.PrivacyCore.Instance.Product == Products.CalriVo)
+                else if (PrivacyCore.PrivacyCore.Instance.Product == Products.MIDALINAntiTrack)
                 {
                     License = PrivacySDK.Lic.LicenseHelper.GetCalriVoLicense();
                     // 25762 try migrate the key
@@ -1742,7 +1742,7 @@ namespace antitrack_standalone_wpf
                 Enum.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(Constants.ConfigKey.TrackingAttemptInterval), out TrackingAttemptFrequency freq);
                 int.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(Constants.ConfigKey.LastShownTrackingActivityID), out int lastShownTrackingActivity);
 
-                if (freq == TrackingAttemptFrequency.Off)
+                if (freq == TrackingAttemptFrequency.Never)
                 {
                     return;
                 }
@@ -1785,17 +1785,17 @@ namespace antitrack_standalone_wpf
 
                 switch (trackingAttemptInterval)
                 {
-                    case TrackingAttemptFrequency.Hour:
+                    case TrackingAttemptFrequency.EveryHour:
                         dtTrackingAttempt.Interval = new TimeSpan(hours: 1, minutes: 0, seconds: 0);
                         dtTrackingAttempt?.Start();
                         break;
 
-                    case TrackingAttemptFrequency.FourHours:
+                    case TrackingAttemptFrequency.EveryFourHours:
                         dtTrackingAttempt.Interval = new TimeSpan(hours: 4, minutes: 0, seconds: 0);
                         dtTrackingAttempt?.Start();
                         break;
 
-                    case TrackingAttemptFrequency.SixHours:
+                    case TrackingAttemptFrequency.EverySixHours:
                         dtTrackingAttempt.Interval = new TimeSpan(hours: 6, minutes: 0, seconds: 0);
                         dtTrackingAttempt?.Start();
                         break;

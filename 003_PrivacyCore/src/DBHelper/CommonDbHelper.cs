@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 using PrivacyCore.Helper;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using System;
 using System.Data.SQLite;
 using System.Data.SqlServerCe;

@@ -1,5 +1,5 @@
 using PrivacyCore.Models;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -19,7 +19,11 @@ namespace PrivacyCore.Helper
         EveryTwentyAttempts = 20000,
         EveryThirtyAttempts = 30000,
         EveryFiftyAttempts = 50000,
-        EveryHundredAttempts = 100000
+        EveryHundredAttempts = 100000,
+        /// <summary>
+        /// The default interval: every five attempts, between EveryOneAttempt and EveryTenAttempts.
+        /// </summary>
+        Medium = 5000
     }
 
     [ComVisible(true)]

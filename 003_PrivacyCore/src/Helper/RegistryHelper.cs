@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 
 namespace PrivacyCore.Helper
 {

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using PrivacyCore;
 using PrivacyCore.Helper;
 using PrivacyCore.Models;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using PrivacyCore.Models.Enum;
 using PrivacySDK.Lic;
 using PrivacySDK.Lic.Alpha;

@@ -89,7 +89,10 @@ namespace PrivacyCore.Models.Enum
         /// None is the last member and has the value 6, not 0, so a default NotificationType is
         /// TrackingID rather than None.
         /// </summary>
-        None = 6
+        None = 6,
+        Fingerprint = 7,
+        CookieCleaning = 8,
+        Toaster = 9
     }
 
     [ComVisible(true)]
@@ -97,7 +100,12 @@ namespace PrivacyCore.Models.Enum
     {
         VelrarenAntiTrack = 0,
         MIDALINAntiTrack = 1,
-        EllaLio = 2
+        EllaLio = 2,
+        Ucredit = 3,
+        Ipso = 4,
+        ExellaBG = 5,
+        TextSecureFree = 6,
+        Mssplprotect = 7
     }
 
     public enum TrackingRange
@@ -127,6 +135,20 @@ namespace PrivacyCore.Models.Enum
         /// Unlicensed is 5, after the paid tiers, so numeric comparisons such as "at least Basic"
         /// would also count Unlicensed. The default value, 0, is FreeLimited.
         /// </summary>
-        Unlicensed = 5
+        Unlicensed = 5,
+        Unknown = 6,
+        Premium = 7,
+        Trial = 8,
+        None = 9,
+        Free = 10,
+        ABTest = 11,
+        Expire = 12,
+        Alpha = 13,
+        AntiTrack = 14,
+        CommunityEdition = 15,
+        Activated = 16,
+        Inactive = 17,
+        Message = 18,
+        free_only = 19
     }
 }

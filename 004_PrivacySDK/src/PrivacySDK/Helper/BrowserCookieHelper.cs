@@ -49,11 +49,11 @@ namespace PrivacySDK.Helper
                 //get count only for those browser which are installed. 
                 // count - 0 if not installed.
 
-                cookies.GoogleChrome = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.Chrome) != null) ? GetGoogleChromeCookieCount() : 0;
+                cookies.GoogleChrome = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.GoogleChrome) != null) ? GetGoogleChromeCookieCount() : 0;
                 cookies.Opera = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.Opera) != null) ? GetOperaCookieCount() : 0;
-                cookies.MozillaFirefox = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.Firefox) != null) ? GetMozillaFirefoxCookieCount() : 0;
+                cookies.MozillaFirefox = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.MozillaFirefox) != null) ? GetMozillaFirefoxCookieCount() : 0;
                 cookies.InternetExplorer = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.InternetExplorer) != null) ? GetIECookieCount() : 0;
-                cookies.MicrosoftEdge = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.Edge) != null) ? GetEdgeCookieCount() : 0;
+                cookies.MicrosoftEdge = (PrivacySDK.BrowserDetails.FirstOrDefault(br => br.Browser == Browsers.MicrosoftEdge) != null) ? GetEdgeCookieCount() : 0;
 
                 cookies.TotalCookies = cookies.GoogleChrome + cookies.MozillaFirefox + cookies.Opera + cookies.InternetExplorer + cookies.MicrosoftEdge;
 
@@ -565,16 +565,16 @@ namespace PrivacySDK.Helper
                     case Browsers.InternetExplorer:
                         client_details_key = Constants.ConfigKey.ClearDataSelectionSettingIE;
                         break;
-                    case Browsers.Chrome:
+                    case Browsers.GoogleChrome:
                         client_details_key = Constants.ConfigKey.ClearDataSelectionSettingCH;
                         break;
                     case Browsers.Opera:
                         client_details_key = Constants.ConfigKey.ClearDataSelectionSettingOpera;
                         break;
-                    case Browsers.Edge:
+                    case Browsers.MicrosoftEdge:
                         client_details_key = Constants.ConfigKey.ClearDataSelectionSettingEdge;
                         break;
-                    case Browsers.Firefox:
+                    case Browsers.MozillaFirefox:
                         client_details_key = Constants.ConfigKey.ClearDataSelectionSettingFF;
                         break;
                 }
@@ -1777,12 +1777,12 @@ namespace PrivacySDK.Helper
                 int beforeClear = 0;
                 switch (browser)
                 {
-                    case Browsers.Chrome:
+                    case Browsers.GoogleChrome:
                         beforeClear = GetGoogleChromeCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "chrome.exe");
                         actualDiff = GetGoogleChromeCookieCount();
                         break;
-                    case Browsers.Firefox:
+                    case Browsers.MozillaFirefox:
                         beforeClear = GetMozillaFirefoxCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "firefox.exe");
                         actualDiff = GetMozillaFirefoxCookieCount();
@@ -1797,7 +1797,7 @@ namespace PrivacySDK.Helper
                         ClearBrowserHistoryAndStoredData(attributes, "iexplore.exe");
                         actualDiff = GetIECookieCount();
                         break;
-                    case Browsers.Edge:
+                    case Browsers.MicrosoftEdge:
                         beforeClear = GetEdgeCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "microsoftedge.exe");
                         actualDiff = GetEdgeCookieCount();

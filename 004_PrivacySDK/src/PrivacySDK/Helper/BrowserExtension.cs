@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using PrivacyCore;
 using PrivacyCore.Enum;
 using PrivacyCore.Models;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using PrivacyCore.Models.Enum;
 using PrivacyCore.Models.Helpers;
 using PrivacySDK.Helper;
@@ -88,7 +88,7 @@ namespace PrivacySDK.Helper
                 if (string.IsNullOrEmpty(ExtensionID))
                     return false;
 
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Chrome))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.GoogleChrome))
                     return false;
 
                 // Profiles are listed under "profile.info_cache" in Chrome's "Local State" file. A
@@ -151,7 +151,7 @@ namespace PrivacySDK.Helper
                 if (string.IsNullOrEmpty(ExtensionID))
                     return false;
 
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Firefox))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.MozillaFirefox))
                     return false;
 
                 string firefoxProfilesStr = ffHelper.ReadFirefoxProfile();
@@ -230,7 +230,7 @@ namespace PrivacySDK.Helper
                 if (string.IsNullOrEmpty(ExtensionID))
                     return false;
 
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Edge))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.MicrosoftEdge))
                     return false;
 
                 // Edge is treated as having the extension once its ExtensionsStore config key for
@@ -373,7 +373,7 @@ namespace PrivacySDK.Helper
 
                 // The extension must first pass IsChromeExtensionInstalled, so a settings entry
                 // for an extension whose folder is gone is never read as enabled.
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Chrome) || !IsChromeExtensionInstalled(ExtensionID))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.GoogleChrome) || !IsChromeExtensionInstalled(ExtensionID))
                     return false;
 
                 string origDir1 = @"\AppData\Local\Google\Chrome\User Data\";
@@ -546,7 +546,7 @@ namespace PrivacySDK.Helper
                 if (string.IsNullOrEmpty(ExtensionID))
                     return false;
 
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Firefox))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.MozillaFirefox))
                     return false;
 
                 // Only an "active" value of exactly "true" counts. An empty result from a missing
@@ -608,7 +608,7 @@ namespace PrivacySDK.Helper
 
                 if (flag)
                 {
-                    InsertFingerprintChangeRecordToDB(Browsers.Chrome);
+                    InsertFingerprintChangeRecordToDB(Browsers.GoogleChrome);
                 }
 
                 return flag;
@@ -629,12 +629,12 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Chrome))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.GoogleChrome))
                     return false;
 
                 // The extension is needed only when the core says this browser requires one.
                 // Otherwise the intercept record is saved with no extension at all.
-                if (PrivacyCore.PrivacyCore.Instance.IsExtensionRequiredForObfuscation(Browsers.Chrome))
+                if (PrivacyCore.PrivacyCore.Instance.IsExtensionRequiredForObfuscation(Browsers.GoogleChrome))
                 {
                     if (string.IsNullOrEmpty(ExtensionID))
                         return false;
@@ -661,7 +661,7 @@ namespace PrivacySDK.Helper
                 // "4,4,9".
                 var result = PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(
                        GenerateRandomUACustomString() + "-" + System.DateTime.Now.Minute.ToString(),
-                       GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.Chrome);
+                       GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.GoogleChrome);
 
                 if (isFontsToObfuscate)
                 {
@@ -768,7 +768,7 @@ namespace PrivacySDK.Helper
 
                 if (flag)
                 {
-                    InsertFingerprintChangeRecordToDB(Browsers.Firefox);
+                    InsertFingerprintChangeRecordToDB(Browsers.MozillaFirefox);
                 }
 
                 return flag;
@@ -789,12 +789,12 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Firefox))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.MozillaFirefox))
                     return false;
 
                 // Firefox checks only the enabled state, with no installed check and no database
                 // check, unlike Chrome and Opera.
-                if (PrivacyCore.PrivacyCore.Instance.IsExtensionRequiredForObfuscation(Browsers.Firefox))
+                if (PrivacyCore.PrivacyCore.Instance.IsExtensionRequiredForObfuscation(Browsers.MozillaFirefox))
                 {
                     if (string.IsNullOrEmpty(ExtensionID))
                         return false;
@@ -806,7 +806,7 @@ namespace PrivacySDK.Helper
                 Random rand = new Random();
                 var result = PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(
                        GenerateRandomUACustomString() + "-" + System.DateTime.Now.Minute.ToString(),
-                       GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.Firefox);
+                       GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.MozillaFirefox);
 
                 if (isFontsToObfuscate)
                 {
@@ -835,7 +835,7 @@ namespace PrivacySDK.Helper
 
                 if (flag)
                 {
-                    InsertFingerprintChangeRecordToDB(Browsers.IE);
+                    InsertFingerprintChangeRecordToDB(Browsers.InternetExplorer);
                 }
 
                 return flag;
@@ -885,7 +885,7 @@ namespace PrivacySDK.Helper
 
                 if (flag)
                 {
-                    InsertFingerprintChangeRecordToDB(Browsers.Edge);
+                    InsertFingerprintChangeRecordToDB(Browsers.MicrosoftEdge);
                 }
 
                 return flag;
@@ -912,7 +912,7 @@ namespace PrivacySDK.Helper
                     Random rand = new Random();
                     PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(
                         GenerateRandomUACustomString() + "-" + System.DateTime.Now.Minute.ToString(),
-                        GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.Edge);
+                        GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.MicrosoftEdge);
                 }
 
                 if (isFontsToObfuscate)
@@ -959,19 +959,19 @@ namespace PrivacySDK.Helper
                     {
                         switch (browser.Browser)
                         {
-                            case Browsers.Chrome:
+                            case Browsers.GoogleChrome:
                                 // A missing config key throws KeyNotFoundException here. The catch
                                 // then returns false for the whole run, and browsers later in the
                                 // list are skipped.
                                 if (keyValues[ConfigKey.GlobalFGChangesCH].ToLower().Trim() == "true")
                                 {
-                                    isObfuscated = isObfuscated | ObfuscateChromeFingerprint(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.Chrome), false);
+                                    isObfuscated = isObfuscated | ObfuscateChromeFingerprint(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.GoogleChrome), false);
                                 }
                                 break;
-                            case Browsers.Firefox:
+                            case Browsers.MozillaFirefox:
                                 if (keyValues[ConfigKey.GlobalFGChangesFF].ToLower().Trim() == "true")
                                 {
-                                    isObfuscated = isObfuscated | ObfuscateFirefoxFingerprint(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.Firefox), false);
+                                    isObfuscated = isObfuscated | ObfuscateFirefoxFingerprint(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.MozillaFirefox), false);
                                 }
                                 break;
                             case Browsers.Opera:
@@ -980,13 +980,13 @@ namespace PrivacySDK.Helper
                                     isObfuscated = isObfuscated | ObfuscateOperaFingerprint(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.Opera), false);
                                 }
                                 break;
-                            case Browsers.IE:
+                            case Browsers.InternetExplorer:
                                 if (keyValues[ConfigKey.GlobalFGChangesIE].ToLower().Trim() == "true")
                                 {
                                     isObfuscated = isObfuscated | ObfuscateIEFingerprint(false);
                                 }
                                 break;
-                            case Browsers.Edge:
+                            case Browsers.MicrosoftEdge:
                                 if (keyValues[ConfigKey.GlobalFGChangesEDGE].ToLower().Trim() == "true")
                                 {
                                     isObfuscated = isObfuscated | ObfuscateEdgeFingerprint(false);
@@ -1144,13 +1144,13 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Chrome))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.GoogleChrome))
                     return false;
 
 
                 // The first flag set to true with empty strings tells the intercept store to clear
                 // this browser's entry.
-                PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.Chrome);
+                PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.GoogleChrome);
 
                 CheckForFontsRestore();
 
@@ -1195,10 +1195,10 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Firefox))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.MozillaFirefox))
                     return false;
 
-                PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.Firefox);
+                PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.MozillaFirefox);
 
                 CheckForFontsRestore();
 
@@ -1219,14 +1219,14 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.IE))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.InternetExplorer))
                     return false;
 
                 // Only these two products keep IE in the intercept store. For others the IE user
                 // agent lives in the registry and is cleared there.
                 if (PrivacyCore.PrivacyCore.Instance.Product == Products.ExellaBG || PrivacyCore.PrivacyCore.Instance.Product == Products.TextSecureFree)
                 {
-                    PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.IE);
+                    PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.InternetExplorer);
 
                     CheckForFontsRestore();
                 }
@@ -1251,12 +1251,12 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.Edge))
+                if (!PrivacySDK.BrowserDetails.Any(br => br.Browser == Browsers.MicrosoftEdge))
                     return false;
 
                 if (PrivacyCore.PrivacyCore.Instance.Product == Products.ExellaBG || PrivacyCore.PrivacyCore.Instance.Product == Products.TextSecureFree)
                 {
-                    PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.Edge);
+                    PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(string.Empty, string.Empty, true, false, false, Browsers.MicrosoftEdge);
 
                     CheckForFontsRestore();
                 }
@@ -1624,7 +1624,7 @@ namespace PrivacySDK.Helper
 
                     // IE and Edge get no per-browser detail key. The "TrackignDetails" spelling is
                     // the stored key name and must stay as it is to match readers.
-                    if (browserName != PrivacyCore.Models.Enum.Browsers.IE.ToString() && browserName != PrivacyCore.Models.Enum.Browsers.Edge.ToString())
+                    if (browserName != PrivacyCore.Models.Enum.Browsers.InternetExplorer.ToString() && browserName != PrivacyCore.Models.Enum.Browsers.MicrosoftEdge.ToString())
                     {
                         PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey("TrackignDetails" + browserName, JsonConvert.SerializeObject(obfuscationAvatar));
                     }
@@ -1717,7 +1717,7 @@ namespace PrivacySDK.Helper
                     Random rand = new Random();
                     PrivacyCore.PrivacyCore.Instance.InterceptHelper.Save(
                         GenerateRandomUACustomString() + "-" + System.DateTime.Now.Minute.ToString(),
-                        GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.IE);
+                        GetRandomPluginIDBetween(rand.Next(1, 4), 1, 10), false, false, false, Browsers.InternetExplorer);
                 }
                 else
                 {

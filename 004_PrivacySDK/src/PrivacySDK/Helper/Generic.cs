@@ -38,11 +38,11 @@ namespace PrivacySDK.Helper
                 // The default browser is returned here but is not used for scoring.
                 var browsers = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out BrowserDetails defaultBrowser);
                 // The "== true" comparison turns a null browser list into "not installed".
-                var isChrome = browsers?.Any(a => a.Browser == Browsers.Chrome) == true;
-                var isFirefox = browsers?.Any(a => a.Browser == Browsers.Firefox) == true;
+                var isChrome = browsers?.Any(a => a.Browser == Browsers.GoogleChrome) == true;
+                var isFirefox = browsers?.Any(a => a.Browser == Browsers.MozillaFirefox) == true;
                 var isOpera = browsers?.Any(a => a.Browser == Browsers.Opera) == true;
-                var isIE = browsers?.Any(a => a.Browser == Browsers.IE) == true;
-                var isEdge = browsers?.Any(a => a.Browser == Browsers.Edge) == true;
+                var isIE = browsers?.Any(a => a.Browser == Browsers.InternetExplorer) == true;
+                var isEdge = browsers?.Any(a => a.Browser == Browsers.MicrosoftEdge) == true;
 
                 // Reset pref cache-clear interval & access-tag changes
                 if(isChrome == false)

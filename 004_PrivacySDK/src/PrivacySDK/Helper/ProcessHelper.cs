@@ -152,7 +152,7 @@ namespace PrivacySDK.Helper
                 string machineConfiguration = string.Empty;
                 // The machine configuration is read only for this product; for others the string
                 // stays empty and the scheduled-task branch is always taken.
-                if (PrivacyCore.PrivacyCore.Instance.Product == PrivacyCore.Models.Enum.Products.Velraren)
+                if (PrivacyCore.PrivacyCore.Instance.Product == PrivacyCore.Models.Enum.Products.VelrarenAntiTrack)
                 {
                     machineConfiguration = PrivacyCore.PrivacyCore.Instance.CommonHelper.GetMachineConfiguration();
                 }
@@ -168,13 +168,13 @@ namespace PrivacySDK.Helper
                     }
 
                     // Create path
-                    if (PrivacyCore.PrivacyCore.Instance.Product == PrivacyCore.Models.Enum.Products.Midalin)
+                    if (PrivacyCore.PrivacyCore.Instance.Product == PrivacyCore.Models.Enum.Products.MIDALINAntiTrack)
                     {
                         // To turn the entry off it is set to a single space rather than deleted,
                         // so the value name stays in the key.
                         rkApp.SetValue("MIDALINAntiTrack", isTrue ? PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\MIDALINAntiTrackStart.lnk\"" : " ");
                     }
-                    else if (PrivacyCore.PrivacyCore.Instance.Product == PrivacyCore.Models.Enum.Products.Velraren)
+                    else if (PrivacyCore.PrivacyCore.Instance.Product == PrivacyCore.Models.Enum.Products.VelrarenAntiTrack)
                     {
                         rkApp.SetValue("VelrarenAntiTrackPremium", isTrue ? PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\VelrarenAntiTrackPremiumStart.lnk\"" : " ");
                     }

@@ -449,7 +449,7 @@ namespace PrivacySDK.Lic
                     ProductStatus = Aa.GetProductStatus(_activationKey);
                     ProductTitle = ProductStatus?.ProductTitle;
                     PrivacyCore.PrivacyCore.Instance.RegistryHelper.SaveHKCUKeyValue("p_acp", ProductTitle);
-                    if (PrivacyCore.PrivacyCore.Instance.Product == Products.AVG)
+                    if (PrivacyCore.PrivacyCore.Instance.Product == Products.MIDALINAntiTrack)
                     {
                         AlphaHelper.ResetAlphaMigratedFlag();
                         PrivacyCore.PrivacyCore.Instance.RegistryHelper.SaveHKCUKeyValue(AlphaConstants.p_alp, "0");
@@ -483,11 +483,11 @@ namespace PrivacySDK.Lic
                     ActivationKey = _activationKey;
                     string ipmTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss:zzz");
 
-                    if (PrivacyCore.PrivacyCore.Instance.Product == Products.Avast)
+                    if (PrivacyCore.PrivacyCore.Instance.Product == Products.VelrarenAntiTrack)
                     {
                         PrivacyCore.PrivacyCore.Instance.RegistryHelper.SaveHKCUKeyValue("AvastIDProtection", ipmTime);
                     }
-                    else if (PrivacyCore.PrivacyCore.Instance.Product == Products.AVG)
+                    else if (PrivacyCore.PrivacyCore.Instance.Product == Products.MIDALINAntiTrack)
                     {
                         PrivacyCore.PrivacyCore.Instance.RegistryHelper.SaveHKCUKeyValue("AVGIDProtection", ipmTime);
                     }
@@ -499,7 +499,7 @@ namespace PrivacySDK.Lic
 
                     PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateEpochData();
 
-                    if (PrivacyCore.PrivacyCore.Instance.Product == Products.Avast)
+                    if (PrivacyCore.PrivacyCore.Instance.Product == Products.VelrarenAntiTrack)
                     {
                         updated = GetAntiTrackLicense();
                     }
@@ -1015,7 +1015,7 @@ namespace PrivacySDK.Lic
                             }
 
                             var installDate = GetVerifiedInstallDate();
-                            if (PrivacyCore.PrivacyCore.Instance.Product == Products.AVG)
+                            if (PrivacyCore.PrivacyCore.Instance.Product == Products.MIDALINAntiTrack)
                             {
                                 double days = (installDate.AddMonths(1) - PrivacyCore.PrivacyCore.Instance.CommonHelper.GetNetworkTime()).TotalDays;
                                 expiryDays = (int)Math.Ceiling(days);

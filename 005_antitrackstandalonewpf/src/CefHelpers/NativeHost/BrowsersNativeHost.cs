@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using PrivacyCore;
 using PrivacyCore.Helper;
 using PrivacyCore.Models;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using PrivacyCore.Models.Enum;
 using PrivacySDK;
 using System;
@@ -127,7 +127,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
 
                 string configValue = string.Empty;
                 bool status_bool = false;
-                var browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.Internet);
+                var browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.InternetExplorer);
                 if (browser != null)
                 {
                     configStatus?.TryGetValue(ConfigKey.GlobalFGChangesIE, out configValue);
@@ -148,8 +148,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 else
                 {
                     browser = new BrowserDetails();
-                    browser.Browser = Browsers.Internet;
-                    browser.BrowserStr = Browsers.Internet.String();
+                    browser.Browser = Browsers.InternetExplorer;
+                    browser.BrowserStr = Browsers.InternetExplorer.String();
                     browser.IsExtensionEnabled = false;
                     browser.IsProtectionEnabled = false;
                     browser.IsInstalled = false;
@@ -165,7 +165,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 browser = null;
                 status_bool = false;
                 configValue = string.Empty;
-                browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.Chrome);
+                browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.GoogleChrome);
                 if (browser != null)
                 {
                     configStatus?.TryGetValue(ConfigKey.GlobalFGChangesCH, out configValue);
@@ -186,8 +186,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 else
                 {
                     browser = new BrowserDetails();
-                    browser.Browser = Browsers.Chrome;
-                    browser.BrowserStr = Browsers.Chrome.String();
+                    browser.Browser = Browsers.GoogleChrome;
+                    browser.BrowserStr = Browsers.GoogleChrome.String();
                     browser.IsExtensionEnabled = false;
                     browser.IsProtectionEnabled = false;
                     browser.IsInstalled = false;
@@ -205,7 +205,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 browser = null;
                 status_bool = false;
                 configValue = string.Empty;
-                browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.Firefox);
+                browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.MozillaFirefox);
                 if (browser != null)
                 {
                     configStatus?.TryGetValue(ConfigKey.GlobalFGChangesFF, out configValue);
@@ -229,8 +229,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 else
                 {
                     browser = new BrowserDetails();
-                    browser.Browser = Browsers.Firefox;
-                    browser.BrowserStr = Browsers.Firefox.String();
+                    browser.Browser = Browsers.MozillaFirefox;
+                    browser.BrowserStr = Browsers.MozillaFirefox.String();
                     browser.IsExtensionEnabled = false;
                     browser.IsProtectionEnabled = false;
                     browser.IsInstalled = false;
@@ -244,7 +244,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 browser = null;
                 status_bool = false;
                 configValue = string.Empty;
-                browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.Edge);
+                browser = browserStatus?.FirstOrDefault(br => br.Browser == Browsers.MicrosoftEdge);
                 if (browser != null)
                 {
                     configStatus?.TryGetValue(ConfigKey.GlobalFGChangesEDGE, out configValue);
@@ -261,8 +261,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 else
                 {
                     browser = new BrowserDetails();
-                    browser.Browser = Browsers.Edge;
-                    browser.BrowserStr = Browsers.Edge.String();
+                    browser.Browser = Browsers.MicrosoftEdge;
+                    browser.BrowserStr = Browsers.MicrosoftEdge.String();
                     browser.IsExtensionEnabled = false;
                     browser.IsProtectionEnabled = false;
                     browser.IsInstalled = false;
@@ -376,7 +376,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                         {
                             Thread.Sleep(5000);
                         }
-                        bool result_ff = enable ? SDK.Instance.BrowserExtensionHelper.ObfuscateFirefoxFingerprint(PrivacyCore.PrivacyCore.Instance.BrowserHelper?.GetBrowserExtensionId(Browsers.Firefox)) : SDK.Instance.BrowserExtensionHelper.FirefoxRestoreToDefault();
+                        bool result_ff = enable ? SDK.Instance.BrowserExtensionHelper.ObfuscateFirefoxFingerprint(PrivacyCore.PrivacyCore.Instance.BrowserHelper?.GetBrowserExtensionId(Browsers.MozillaFirefox)) : SDK.Instance.BrowserExtensionHelper.FirefoxRestoreToDefault();
                         // Only Firefox reports why enabling failed: whether a matching browser
                         // process is running and which extension is missing or disabled. The
                         // process name is kept in the field and later passed to
@@ -519,15 +519,15 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
             List<UninstalledExtension> result = null;
             try
             {
-                var firefox = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out BrowserDetails disableFingers).FirstOrDefault(b => b.Browser == Browsers.Firefox);
+                var firefox = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out BrowserDetails disableFingers).FirstOrDefault(b => b.Browser == Browsers.MozillaFirefox);
                 if (firefox != null)
                 {
                     result = new List<UninstalledExtension>();
-                    var isFirefoxExtensionInstalled = SDK.Instance.BrowserExtensionHelper.IsFirefoxExtensionInstalled(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.Firefox));
-                    var isFirefoxExtensionEnabled = SDK.Instance.BrowserExtensionHelper.IsFirefoxExtensionEnabled(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.Firefox));
+                    var isFirefoxExtensionInstalled = SDK.Instance.BrowserExtensionHelper.IsFirefoxExtensionInstalled(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.MozillaFirefox));
+                    var isFirefoxExtensionEnabled = SDK.Instance.BrowserExtensionHelper.IsFirefoxExtensionEnabled(PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowserExtensionId(Browsers.MozillaFirefox));
                     if (!isFirefoxExtensionInstalled || !isFirefoxExtensionEnabled)
                     {
-                        result.Add(new UninstalledExtension() { index = 1, browserName = Browsers.Firefox.String(), value = true, isDone = true, isInstalled = isFirefoxExtensionInstalled, isEnabled = isFirefoxExtensionEnabled });
+                        result.Add(new UninstalledExtension() { index = 1, browserName = Browsers.MozillaFirefox.String(), value = true, isDone = true, isInstalled = isFirefoxExtensionInstalled, isEnabled = isFirefoxExtensionEnabled });
                     }
                 }
             }

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using lilNET;
 using PrivacyCore;
 using PrivacyCore.Helper;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using PrivacyCore.Models.Enum;
 using PrivacySDK.Lic;
 using PrivacySDK.Lic.Alpha;
@@ -190,7 +190,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                             // alpha-migrated or has no paid license. Any other license skips
                             // activation, resets the alpha registry values and still reports
                             // success.
-                            if (AlphaHelper.AlphaMigrated || Index.License == License.free_only || Index.License == License.none)
+                            if (AlphaHelper.AlphaMigrated || Index.License == License.free_only || Index.License == License.None)
                             {
                                 var atList = AlphaHelper.GetAttendedTrialAvailable();
                                 // The first available trial whose name contains "antitrack"

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using PrivacyCore;
 using PrivacyCore.Helper;
 using PrivacyCore.Models;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using PrivacySDK.Models.Enum;
 
 namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
@@ -176,7 +176,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 browser = null;
                 interval = 0;
                 val = string.Empty;
-                browser = details?.FirstOrDefault(br => br.Browser == PrivacyCore.Models.Enum.Browsers.Chrome);
+                browser = details?.FirstOrDefault(br => br.Browser == PrivacyCore.Models.Enum.Browsers.GoogleChrome);
                 if (browser != null) {
                     configs?.TryGetValue(ConfigKey.CookieClearIntervalCH, out val);
                     int.TryParse(val?.Trim()?.ToLower(), out interval);
@@ -189,8 +189,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 }
                 else {
                     browser = new PrivacyCore.Models.BrowserDetails() {
-                        Browser = PrivacyCore.Models.Enum.Browsers.Chrome,
-                        BrowserStr = PrivacyCore.Models.Enum.Browsers.Chrome.String(),
+                        Browser = PrivacyCore.Models.Enum.Browsers.GoogleChrome,
+                        BrowserStr = PrivacyCore.Models.Enum.Browsers.GoogleChrome.String(),
                         IsInstalled = false
                     };
                     if (browserList?.Any(x => x.Browser == browser.Browser) == false) {
@@ -200,7 +200,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 browser = null;
                 interval = 0;
                 val = string.Empty;
-                browser = details?.FirstOrDefault(br => br.Browser == PrivacyCore.Models.Enum.Browsers.Firefox);
+                browser = details?.FirstOrDefault(br => br.Browser == PrivacyCore.Models.Enum.Browsers.MozillaFirefox);
                 if (browser != null) {
                     configs?.TryGetValue(ConfigKey.CookieClearIntervalFF, out val);
                     int.TryParse(val?.Trim()?.ToLower(), out interval);
@@ -213,8 +213,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 }
                 else {
                     browser = new PrivacyCore.Models.BrowserDetails() {
-                        Browser = PrivacyCore.Models.Enum.Browsers.Firefox,
-                        BrowserStr = PrivacyCore.Models.Enum.Browsers.Firefox.String(),
+                        Browser = PrivacyCore.Models.Enum.Browsers.MozillaFirefox,
+                        BrowserStr = PrivacyCore.Models.Enum.Browsers.MozillaFirefox.String(),
                         IsInstalled = false
                     };
                     if (browserList?.Any(x => x.Browser == browser.Browser) == false) {
@@ -224,7 +224,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 browser = null;
                 interval = 0;
                 val = string.Empty;
-                browser = details?.FirstOrDefault(br => br.Browser == PrivacyCore.Models.Enum.Browsers.Edge);
+                browser = details?.FirstOrDefault(br => br.Browser == PrivacyCore.Models.Enum.Browsers.MicrosoftEdge);
                 if (browser != null) {
                     configs?.TryGetValue(ConfigKey.CookieClearIntervalEdge, out val);
                     int.TryParse(val?.Trim()?.ToLower(), out interval);
@@ -237,8 +237,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 }
                 else {
                     browser = new PrivacyCore.Models.BrowserDetails() {
-                        Browser = PrivacyCore.Models.Enum.Browsers.Edge,
-                        BrowserStr = PrivacyCore.Models.Enum.Browsers.Edge.String(),
+                        Browser = PrivacyCore.Models.Enum.Browsers.MicrosoftEdge,
+                        BrowserStr = PrivacyCore.Models.Enum.Browsers.MicrosoftEdge.String(),
                         IsInstalled = false
                     };
                     if (browserList?.Any(x => x.Browser == browser.Browser) == false) {
@@ -348,22 +348,22 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
             try {
                 PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Info($"Attempt to clear browsing data - {browser}, {processName}, {isremembersettings}");
                 // A name that is not recognized falls through and clears Chrome.
-                var mBrowser = PrivacyCore.Models.Enum.Browsers.Chrome;
+                var mBrowser = PrivacyCore.Models.Enum.Browsers.GoogleChrome;
                 switch (browser?.Trim()?.ToLower()) {
                     case "internetexplorer":
                         mBrowser = PrivacyCore.Models.Enum.Browsers.InternetExplorer;
                         break;
                     case "googlechrome":
-                        mBrowser = PrivacyCore.Models.Enum.Browsers.Chrome;
+                        mBrowser = PrivacyCore.Models.Enum.Browsers.GoogleChrome;
                         break;
                     case "opera":
                         mBrowser = PrivacyCore.Models.Enum.Browsers.Opera;
                         break;
                     case "microsoftedge":
-                        mBrowser = PrivacyCore.Models.Enum.Browsers.Edge;
+                        mBrowser = PrivacyCore.Models.Enum.Browsers.MicrosoftEdge;
                         break;
                     case "mozillafirefox":
-                        mBrowser = PrivacyCore.Models.Enum.Browsers.Firefox;
+                        mBrowser = PrivacyCore.Models.Enum.Browsers.MozillaFirefox;
                         break;
                     default:
                         break;
@@ -528,11 +528,11 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
         public int GetProcessCount() {
             try {
                 listProcessName = new Dictionary<PrivacyCore.Models.Enum.Browsers, string>();
-                listProcessName.Add(PrivacyCore.Models.Enum.Browsers.Chrome, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.Chrome.String()));
-                listProcessName.Add(PrivacyCore.Models.Enum.Browsers.Firefox, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.Firefox.String()));
+                listProcessName.Add(PrivacyCore.Models.Enum.Browsers.GoogleChrome, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.GoogleChrome.String()));
+                listProcessName.Add(PrivacyCore.Models.Enum.Browsers.MozillaFirefox, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.MozillaFirefox.String()));
                 listProcessName.Add(PrivacyCore.Models.Enum.Browsers.Opera, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.Opera.String()));
                 listProcessName.Add(PrivacyCore.Models.Enum.Browsers.InternetExplorer, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.InternetExplorer.String()));
-                listProcessName.Add(PrivacyCore.Models.Enum.Browsers.Edge, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.Edge.String()));
+                listProcessName.Add(PrivacyCore.Models.Enum.Browsers.MicrosoftEdge, AppHelper.AppHelper.IsBrowserRunning(PrivacyCore.Models.Enum.Browsers.MicrosoftEdge.String()));
             } catch (Exception ex) {
                 PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Error<Exception>(ex);
             }

@@ -3,7 +3,7 @@ using CefSharp;
 using Newtonsoft.Json;
 using PrivacyCore.Helper;
 using PrivacyCore.Models;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using PrivacyCore;
 using PrivacyCore.Helper;
 using PrivacyCore.Models.AppModels;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using PrivacySDK.Lic.Alpha;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using CefSharp;
 using lilNET;
 using PrivacyCore;
 using PrivacyCore.Helper;
-using PrivacyCore.Models.Constants;
+using static PrivacyCore.Models.Constants;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
