@@ -1,0 +1,35 @@
+// Stands in for System.Data.SqlServerCe.SqlCeDataReader (SQL Server Compact): reads the rows of
+// a System.Data.SQLite reader.
+using System.Data.SQLite;
+
+namespace System.Data.SqlServerCe
+{
+    public class SqlCeDataReader : IDisposable
+    {
+        private readonly SQLiteDataReader inner;
+
+        internal SqlCeDataReader(SQLiteDataReader reader)
+        {
+            inner = reader;
+        }
+
+        public object this[string name] => inner[name];
+
+        public object this[int ordinal] => inner[ordinal];
+
+        public bool Read()
+        {
+            return inner.Read();
+        }
+
+        public void Close()
+        {
+            inner.Close();
+        }
+
+        public void Dispose()
+        {
+            inner.Dispose();
+        }
+    }
+}
