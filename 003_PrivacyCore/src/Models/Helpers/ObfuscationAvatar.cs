@@ -1,0 +1,8 @@
+namespace PrivacyCore.Models.Helpers
+{
+    public class ObfuscationAvatar
+    {
+        public int AvatarId { get; set; }
+        public string AvatarName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PrivacyCore.Models
+{
+    public class ResellerStatus
+    {
+        public int status { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PrivacyCore.Models
+{
+    public class Whitelist
+    {
+        public string domain { get; set; }
+        public string action { get; set; }
+    }
+}
