@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using PrivacyCore.Models.Enum;
 using Xunit;
@@ -23,6 +24,7 @@ namespace PrivacyCore.Tests
             Directory.CreateDirectory(Path.Combine(AppRoot, "Data"));
             CreateDatabase(DataRoot);
             PrivacyCore.Instance.InitializeProduct(Products.MIDALINAntiTrack);
+            AddInstallerColumns();
         }
 
         public void Dispose()
@@ -31,11 +33,35 @@ namespace PrivacyCore.Tests
         }
 
         /// <summary>
-        /// Creates the database from the shipped schema (003_PrivacyCore/Database/Schema.sql).
-        /// No-op until that schema exists.
+        /// Creates the database from the shipped schema (Database/Schema.sql beside PrivacyCore.dll)
+        /// with the sqlite3 program, as README's install step does.
         /// </summary>
         public static void CreateDatabase(string dataRoot)
         {
+            string db = Path.Combine(dataRoot, "MIDALINAntiTrack", "Data", "MyTestSQLCompactDB.sdf");
+            string schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Schema.sql");
+            using (var sqlite = Process.Start(new ProcessStartInfo("sqlite3", $"\"{db}\" \".read '{schema}'\"") { UseShellExecute = false }))
+            {
+                sqlite.WaitForExit();
+                if (sqlite.ExitCode != 0)
+                    throw new InvalidOperationException("sqlite3 could not create " + db);
+            }
+        }
+
+        /// <summary>
+        /// The columns the installer helper (EnsureDBEntriesHelper) adds to the new database.
+        /// </summary>
+        private static void AddInstallerColumns()
+        {
+            var config = PrivacyCore.Instance.ConfigHelper;
+            config.CreateFieldIfNotExists("UA_Intercept", "BrowserFor", "NVARCHAR(32)", true, string.Empty);
+            config.CreateFieldIfNotExists("EllaLioEntries", "IsBlocked", "BIT", false, "1");
+            config.CreateFieldIfNotExists("EllaLioEntries", "Category", "NVARCHAR(64)", false, "'generic'");
+            config.CreateFieldIfNotExists("EllaLioEntries", "BrowserFor", "NVARCHAR(32)", true, string.Empty);
+            config.CreateFieldIfNotExists("EllaLioEntries", "TrackingScore", "NVARCHAR(32)", true, string.Empty);
+            config.CreateFieldIfNotExists("EllaLioEntries", "AvatarId", "INT", false, "-1");
+            config.CreateFieldIfNotExists("EllaLioEntries", "AvatarName", "nvarchar(256)", false, "-999");
+            config.CreateFieldIfNotExists("EllaLioEntries", "TrackersLost", "INT", false, "-1");
         }
     }
 
