@@ -241,7 +241,7 @@ namespace PrivacyCore.Helper
             }
             catch (Exception ex)
             {
-                PrivacyCore.Instance?.LogHelper?.Logger?.Info(ex, "CheckForInternetConnection");
+                PrivacyCore.Instance?.LogHelper?.Logger?.Trace(ex);
                 return false;
             }
         }
