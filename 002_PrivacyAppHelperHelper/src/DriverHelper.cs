@@ -7,7 +7,6 @@ using System.Linq;
 #region Common
 using PrivacyCore;
 using PrivacyCore.Helper;
-using PrivacyCore.Interface;
 using PrivacyCore.Models.Enum;
 #endregion
 

@@ -1,7 +1,6 @@
 #region Common
 using PrivacyCore;
 using PrivacyCore.Helper;
-using PrivacyCore.Interface;
 using PrivacyCore.Models.Enum;
 #endregion
 
