@@ -1,0 +1,166 @@
+using Microsoft.Win32;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace PrivacyAppHelper.Tests
+{
+    // Runs PrivacyAppHelper.exe under Mono the way the installer does, one process per job, on a
+    // temporary data root, home and registry store (Mono keeps HKLM under MONO_REGISTRY_PATH).
+    public class PrivacyAppHelperTests : IDisposable
+    {
+        private const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINAntiTrack";
+        private const string ChromeHost = @"SOFTWARE\Google\Chrome\NativeMessagingHosts\com.midalin.antitrack.chrome";
+        private const string FirefoxHost = @"SOFTWARE\Mozilla\NativeMessagingHosts\MIDALINAntiTrackNativeMessaging";
+        private static readonly string Registry_ = NewDir();
+
+        private readonly string root = NewDir();
+
+        static PrivacyAppHelperTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry_);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        private static string NewDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pah-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private string Local => Path.Combine(root, "local");
+        private string Product => Path.Combine(Local, "MIDALINAntiTrack");
+
+        private static void Script(string path, string body)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
+            Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
+        }
+
+        private string InstallLocation()
+        {
+            string install = Path.Combine(root, "install");
+            Directory.CreateDirectory(install);
+            using (var key = Registry.LocalMachine.CreateSubKey(Uninstall))
+            {
+                key.SetValue("InstallLocation", "\"" + install + "\"");
+            }
+            return install;
+        }
+
+        private void Run(params string[] args)
+        {
+            string repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(repo, "stubs", "cmd")))
+            {
+                repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+            }
+            var psi = new ProcessStartInfo("mono", "PrivacyAppHelper.exe " + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry_;
+            psi.EnvironmentVariables["HOME"] = root;
+            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(root, "roaming");
+            psi.EnvironmentVariables["LOCALAPPDATA"] = Local;
+            psi.EnvironmentVariables["PATH"] = Path.Combine(repo, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH");
+            using (var p = Process.Start(psi))
+            {
+                Assert.True(p.WaitForExit(120000), "the program did not end");
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void NativeMessagingKeysAreWrittenThenDeleted()
+        {
+            string install = InstallLocation();
+            string chromeManifest = install + @"\Support\NativeHelper\com.midalin.antitrack.chrome.json";
+            Script(chromeManifest.Replace('\\', '/'), "");
+
+            Run("installdriver", "extensionnativebat");
+            using (var key = Registry.LocalMachine.OpenSubKey(ChromeHost))
+            {
+                Assert.Equal(chromeManifest, key?.GetValue(""));
+            }
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(FirefoxHost));
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(FirefoxHost.Replace(@"SOFTWARE\", @"SOFTWARE\Wow6432Node\")));
+
+            Run("uninstalldriver", "extensionnativebat");
+            Assert.Null(Registry.LocalMachine.OpenSubKey(ChromeHost));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(FirefoxHost));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(FirefoxHost.Replace(@"SOFTWARE\", @"SOFTWARE\Wow6432Node\")));
+        }
+
+        [Fact]
+        public void DriverInstallRunsTheInstallersDriverProgramThroughCmd()
+        {
+            string install = InstallLocation();
+            Script(Path.Combine(install, "NetFilter", "BatchFiles", "InstallMIDALINAntiTrackSupportDrivers_x64.exe"),
+                "echo ran > \"" + Path.Combine(root, "marker.txt") + "\"");
+
+            Run("installdriver", "--param=NetFilter");
+            Assert.Equal("ran", File.ReadAllText(Path.Combine(root, "marker.txt")).Trim());
+        }
+
+        [Fact]
+        public void InstallAppRunsTheAppInstallerWithTheForwardedArguments()
+        {
+            string source = Path.Combine(root, "source");
+            Script(Path.Combine(source, "AppInstaller_452.exe"), "printf '%s\\n' \"$@\" > \"" + Path.Combine(root, "args.txt") + "\"");
+
+            Run("installapp", "--pn=Ipso", "--source=" + source, "--destination=/opt/dest", "--lang=1033");
+            Assert.Equal(new[] { "--pn=Ipso", "--source=" + source, "--destination=/opt/dest", "--lang=1033" },
+                File.ReadAllLines(Path.Combine(root, "args.txt")));
+        }
+
+        [Fact]
+        public void InstallAppWithoutSourceRunsNothingAndEndsNormally()
+        {
+            string source = Path.Combine(root, "source");
+            Script(Path.Combine(source, "AppInstaller_452.exe"), "touch \"" + Path.Combine(root, "ran.txt") + "\"");
+
+            Run("installapp", "--destination=" + source, "--lang=1033");
+            Assert.False(File.Exists(Path.Combine(root, "ran.txt")));
+        }
+
+        [Fact]
+        public void UninstallExtensionsRemovesTheGivenExtensionsOnly()
+        {
+            string chrome = Path.Combine(Local, "Google", "Chrome", "User Data", "Default", "Extensions");
+            string firefox = Path.Combine(root, "roaming", "Mozilla", "Firefox", "Profiles", "ab12.default", "extensions");
+            Directory.CreateDirectory(Path.Combine(chrome, "gone", "1.0"));
+            Directory.CreateDirectory(Path.Combine(chrome, "kept"));
+            Directory.CreateDirectory(firefox);
+            File.WriteAllText(Path.Combine(firefox, "gone@x.xpi"), "");
+            File.WriteAllText(Path.Combine(firefox, "kept@x.xpi"), "");
+
+            Run("uninstallextensions", "--pn=Ipso", "--ui=false", "--chrome=gone", "--firefox=gone@x");
+            Assert.Equal(new[] { "kept" }, Directory.GetDirectories(chrome).Select(Path.GetFileName));
+            Assert.Equal(new[] { "kept@x.xpi" }, Directory.GetFiles(firefox).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void DataCleanUpWithoutUIKeepsTheProductFolderButClearsItsLog()
+        {
+            Directory.CreateDirectory(Path.Combine(Product, "Log"));
+            File.WriteAllText(Path.Combine(Product, "Log", "old.log"), "x");
+            Directory.CreateDirectory(Path.Combine(Product, "Data"));
+            File.WriteAllText(Path.Combine(Product, "Data", "keep.txt"), "x");
+
+            Run("uninstallextensions", "--pn=Ucredit");
+            Assert.False(File.Exists(Path.Combine(Product, "Log", "old.log")));
+            Assert.True(File.Exists(Path.Combine(Product, "Data", "keep.txt")));
+        }
+    }
+}
