@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -85,21 +86,27 @@ namespace PrivacyAppHelper.Tests
         public void NativeMessagingKeysAreWrittenThenDeleted()
         {
             string install = InstallLocation();
-            string chromeManifest = install + @"\Support\NativeHelper\com.midalin.antitrack.chrome.json";
-            Script(chromeManifest.Replace('\\', '/'), "");
+            string chromeManifest = Path.Combine(install, @"Support\NativeHelper\com.midalin.antitrack.chrome.json");
+            Script(Path.Combine(install, "Support", "NativeHelper", "com.midalin.antitrack.chrome.json"), "");
 
             Run("installdriver", "extensionnativebat");
-            using (var key = Registry.LocalMachine.OpenSubKey(ChromeHost))
-            {
-                Assert.Equal(chromeManifest, key?.GetValue(""));
-            }
-            Assert.NotNull(Registry.LocalMachine.OpenSubKey(FirefoxHost));
-            Assert.NotNull(Registry.LocalMachine.OpenSubKey(FirefoxHost.Replace(@"SOFTWARE\", @"SOFTWARE\Wow6432Node\")));
+            Assert.Equal(chromeManifest, Manifest(ChromeHost));
+            Assert.NotNull(Manifest(FirefoxHost));
+            Assert.NotNull(Manifest(FirefoxHost.Replace(@"SOFTWARE\", @"SOFTWARE\Wow6432Node\")));
 
             Run("uninstalldriver", "extensionnativebat");
-            Assert.Null(Registry.LocalMachine.OpenSubKey(ChromeHost));
-            Assert.Null(Registry.LocalMachine.OpenSubKey(FirefoxHost));
-            Assert.Null(Registry.LocalMachine.OpenSubKey(FirefoxHost.Replace(@"SOFTWARE\", @"SOFTWARE\Wow6432Node\")));
+            Assert.Null(Manifest(ChromeHost));
+            Assert.Null(Manifest(FirefoxHost));
+            Assert.Null(Manifest(FirefoxHost.Replace(@"SOFTWARE\", @"SOFTWARE\Wow6432Node\")));
+        }
+
+        // The manifest path a native-messaging host key holds, or null without the key.
+        private static object Manifest(string host)
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(host))
+            {
+                return key?.GetValue("");
+            }
         }
 
         [Fact]
@@ -132,6 +139,39 @@ namespace PrivacyAppHelper.Tests
 
             Run("installapp", "--destination=" + source, "--lang=1033");
             Assert.False(File.Exists(Path.Combine(root, "ran.txt")));
+            Assert.Contains("InstallApp.InstallApplication System.NullReferenceException",
+                File.ReadAllText(Directory.GetFiles(Path.Combine(Product, "Log")).Single()));
+        }
+
+        [Fact]
+        public void EnsureDBEntriesFillsTheDatabaseKeepsValuesAndConvertsDateText()
+        {
+            string db = Path.Combine(Product, "Data", "MyTestSQLCompactDB.sdf");
+            Directory.CreateDirectory(Path.GetDirectoryName(db));
+            string schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Schema.sql");
+            Process.Start(new ProcessStartInfo("sqlite3", $"\"{db}\" \".read '{schema}'\"") { UseShellExecute = false }).WaitForExit();
+            Config(db, "HasSeenHowTo", "False");
+            Config(db, "InstallDate", "12/01/2020 10:00:00");
+
+            Run("ensuredbentries");
+            Assert.Equal("30", Config(db, "NextTrackingIDChangeIn"));
+            Assert.Equal("False", Config(db, "HasSeenHowTo"));
+            long installDate = long.Parse(Config(db, "InstallDate"));
+            Assert.InRange(installDate, DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeSeconds(), DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds());
+        }
+
+        // Stores the value when one is given; returns the stored value.
+        private static string Config(string db, string key, string value = null)
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + db))
+            using (var command = connection.CreateCommand())
+            {
+                connection.Open();
+                command.CommandText = value == null ? "SELECT [Value] FROM Config WHERE [Key] = @key" : "INSERT INTO Config ([Key], [Value]) VALUES (@key, @value)";
+                command.Parameters.AddWithValue("@key", key);
+                command.Parameters.AddWithValue("@value", value);
+                return command.ExecuteScalar() as string;
+            }
         }
 
         [Fact]
