@@ -15,13 +15,13 @@ namespace PrivacyAppHelper.Tests
         private const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINAntiTrack";
         private const string ChromeHost = @"SOFTWARE\Google\Chrome\NativeMessagingHosts\com.midalin.antitrack.chrome";
         private const string FirefoxHost = @"SOFTWARE\Mozilla\NativeMessagingHosts\MIDALINAntiTrackNativeMessaging";
-        private static readonly string Registry_ = NewDir();
+        private static readonly string RegistryStore = NewDir();
 
         private readonly string root = NewDir();
 
         static PrivacyAppHelperTests()
         {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry_);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryStore);
         }
 
         public void Dispose()
@@ -70,7 +70,7 @@ namespace PrivacyAppHelper.Tests
                 UseShellExecute = false,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Registry_;
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = RegistryStore;
             psi.EnvironmentVariables["HOME"] = root;
             psi.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(root, "roaming");
             psi.EnvironmentVariables["LOCALAPPDATA"] = Local;
