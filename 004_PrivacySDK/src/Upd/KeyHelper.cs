@@ -4,7 +4,6 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
 using Ekasrv;
-using MyLibrary;
 
 namespace Upd
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PrivacyCore;
-using PrivacyCore.Classes;
 using PrivacyCore.Helper;
 using PrivacyCore.Models;
 using System;
@@ -11,7 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using static PrivacyCore.Models.Enum;
+using PrivacyCore.Models.Enum;
 using Extension = PrivacyCore.Helper.Extensions;
 using BrowserAttribute = PrivacySDK.Models.Enum.BrowserAttribute;
 
@@ -39,12 +38,12 @@ namespace PrivacySDK.Helper
         /// Browsers missing from BrowserDetails are given 0 without reading their stores. Any
         /// failure returns a zeroed result instead of a partial one.
         /// </summary>
-        public PrivacySDK.Models.Helper.BrowserCookieCount GetCookieCount()
+        public global::PrivacySDK.Models.Helper.BrowserCookieCount GetCookieCount()
         {
             try
             {
-                PrivacySDK.Models.Helper.BrowserCookieCount cookies;
-                cookies = new PrivacySDK.Models.Helper.BrowserCookieCount();
+                global::PrivacySDK.Models.Helper.BrowserCookieCount cookies;
+                cookies = new global::PrivacySDK.Models.Helper.BrowserCookieCount();
 
                 //get count only for those browser which are installed. 
                 // count - 0 if not installed.
@@ -62,7 +61,7 @@ namespace PrivacySDK.Helper
             catch (Exception ex)
             {
                 PrivacyCore.PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
-                return new PrivacySDK.Models.Helper.BrowserCookieCount();
+                return new global::PrivacySDK.Models.Helper.BrowserCookieCount();
             }
         }
 
@@ -70,7 +69,7 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                string cookiesFilePath = Path.Combine(PrivacyCore.PrivacyCore.Instance?.BrowserHelper?.GetChromeLastUsedProfilePath(), "cookies");
+                string cookiesFilePath = Path.Combine(PrivacyCore.PrivacyCore.Instance?.BrowserHelper?.GetChromeLastUsedProfilePath(), "Cookies");
                 if (cookiesFilePath.Contains("Local Settings")) //win Xp computer.
                 {
                     // On XP, the cookie path comes from the configured Chrome path under local app
@@ -177,7 +176,7 @@ namespace PrivacySDK.Helper
             try
             {
                 //Assuming Win 7 or later.
-                string CookiesFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Mozilla\\Firefox", ReadFirefoxProfile(), "cookies.sqlite");
+                string CookiesFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Mozilla\\firefox", ReadFirefoxProfile(), "cookies.sqlite");
                 // Firefox stores cookies in moz_cookies, with the domain in the host column.
                 return GetCookieCountFromDb(CookiesFilePath, "moz_cookies", "host");
             }

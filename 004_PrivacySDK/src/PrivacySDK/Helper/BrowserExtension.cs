@@ -1,9 +1,7 @@
-using Jalrirex;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PrivacyCore;
-using PrivacyCore.Enum;
 using PrivacyCore.Models;
 using static PrivacyCore.Models.Constants;
 using PrivacyCore.Models.Enum;

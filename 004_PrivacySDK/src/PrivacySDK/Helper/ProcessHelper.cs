@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using PrivacyCore;
 using PrivacyCore.Helper;
-using PrivacyCore.Migration;
 using System;
 using System.Diagnostics;
 using System.Linq;

@@ -1,9 +1,4 @@
-using Avast.Lib.Rpc.Client;
-using Avast.Lib.Rpc.Client.Channel;
-using Avast.Lib.Rpc.Client.Channel.Tcp;
 using Ekasrv.Server;
-using Ekasvr.Client;
-using EK.PrivacySDK.RPCClientProxy;
 using System;
 
 using System.Linq;
@@ -21,7 +16,6 @@ using System.Threading.Tasks;
 using PrivacyCore.Helper;
 using PrivacyCore.Models;
 using PrivacyCore.Models.Enum;
-using PrivacyCore.PMService;
 using PrivacySDK.Lic.Alpha;
 
 namespace PrivacySDK.Lic
@@ -435,7 +429,7 @@ namespace PrivacySDK.Lic
             }
         }
 
-        public static string ActivateAntiTrackLicense(string _activationKey, License current, out License updated)
+        public static string ActivateAntiTrackLicense(string _activationKey, License current, ref License updated)
         {
             updated = current;
             try

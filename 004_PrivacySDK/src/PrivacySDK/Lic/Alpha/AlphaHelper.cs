@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using lilNET;
 using PrivacyCore;
-using PrivacySDK.Common;
 using Newtonsoft.Json;
 using PrivacySDK.Models;
 using PrivacyCore.Models;
-using IPM.Lic.LicMigDataModels;
 using PrivacyCore.Helper;
 using PrivacyCore.Models.Enum;
-using PrivacyCore.ModuleInterfaces;
 
 namespace PrivacySDK.Lic.Alpha
 {
@@ -29,6 +26,31 @@ namespace PrivacySDK.Lic.Alpha
         public static bool AlphaPreAuth { get; set; }
 
         private static readonly DateTime epoch = new DateTime(1970, 1, 1);
+
+        /// <summary>
+        /// Creates the licence logic, cross-product licensing and account from the settings and
+        /// callbacks in AlphaStructs; requests go through the given event routing.
+        /// </summary>
+        public static bool Initialize(IEventRouting routing)
+        {
+            try
+            {
+                eRouting = routing;
+                settings = new LicenseLogicAndAccountSettings();
+                callbacks = new LicenseLogicAndAccountCallbacks();
+                cplSettings = new CrossProductLicensingSettingsImpl();
+                cplCallbacks = new CrossProductLicensingCallbacks();
+                licLogic = new LicenseLogic(settings, callbacks, callbacks, eRouting);
+                crossProductLicensing = new CrossProductLicensing(cplSettings, cplCallbacks, eRouting);
+                account = new Account(settings, callbacks, eRouting);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Error(ex, "Initialize");
+                return false;
+            }
+        }
 
         /// <summary>
         /// Returns the whole seconds since 1970-01-01 UTC, with any fraction truncated.
