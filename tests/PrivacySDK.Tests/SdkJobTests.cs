@@ -80,6 +80,27 @@ namespace PrivacySDK.Tests
         }
 
         [Fact]
+        public void ChromeIsNotClearedWhileItRuns()
+        {
+            CookieDb(ChromeCookies, "cookies", "host_key", ".ads.example.com");
+            string chrome = Path.Combine(SdkFixture.Bin, "running", "chrome.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(chrome));
+            File.Copy("/bin/sleep", chrome, true);
+            Process.Start("chmod", $"+x \"{chrome}\"").WaitForExit();
+            Process running = Process.Start(chrome, "30");
+            try
+            {
+                Thread.Sleep(200);
+                Assert.False(Sdk.BrowserCookieHelper.ClearBrowserHistoryAndStoredData(new List<BrowserAttribute> { BrowserAttribute.HTTPCookies }, "chrome.exe"));
+                Assert.Equal(1L, Sql(ChromeCookies, "SELECT COUNT(*) FROM cookies"));
+            }
+            finally
+            {
+                running.Kill();
+            }
+        }
+
+        [Fact]
         public void ChromeFingerprintIsObfuscatedThenRestored()
         {
             string db = Core.GetDBPath().Replace('\\', '/');
