@@ -325,6 +325,46 @@ namespace antitrack_standalone_wpf
         }
 
         /// <summary>
+        /// Sets up the Alpha licence client on the app's event routing, so its requests
+        /// (e.g. app.antitrack.license_changed) reach <see cref="ListenLicenseChanged"/>.
+        /// </summary>
+        public void InitializeAlphaRequired()
+        {
+            try
+            {
+                if (!AlphaHelper.Initialize(eRouting))
+                {
+                    PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Warn("Alpha licence client not initialized");
+                }
+            }
+            catch (Exception ex)
+            {
+                PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Error(ex, nameof(InitializeAlphaRequired));
+            }
+        }
+
+        /// <summary>
+        /// Refreshes the licence details after a page action (activation, trial, onboarding).
+        /// enableWait: first wait for the licence task started at launch.
+        /// isClosed: the page is gone, so no change is sent to it.
+        /// </summary>
+        public void UpdateLicenseDetails(bool enableWait, bool isClosed)
+        {
+            try
+            {
+                if (enableWait)
+                {
+                    tskUpdateLicenseDetails?.Wait();
+                }
+                UpdateLicenseDetails(fromLaunch: isClosed);
+            }
+            catch (Exception ex)
+            {
+                PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Error(ex, nameof(UpdateLicenseDetails));
+            }
+        }
+
+        /// <summary>
         /// Gets and saves the license details during initialization.
         /// </summary>
         public void UpdateLicenseDetails(bool fromLaunch = false, bool afterSleepResume = false, bool tryMigrate = false)
@@ -344,7 +384,7 @@ namespace antitrack_standalone_wpf
                 }
                 else if (PrivacyCore.PrivacyCore.Instance.Product == Products.MIDALINAntiTrack)
                 {
-                    License = PrivacySDK.Lic.LicenseHelper.GetCalriVoLicense();
+                    License = PrivacySDK.Lic.LicenseHelper.GetAVGAntiTrackLicense();
                     // 25762 try migrate the key
                     if (tryMigrate && !AlphaHelper.AlphaMigrated)
                     {
@@ -359,7 +399,7 @@ namespace antitrack_standalone_wpf
                                     PrivacyCore.PrivacyCore.Instance.RegistryHelper.SaveHKCUKeyValue("LegacyActivationKey", actualKey);
                                     PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey("LegacyActivationKey", actualKey);
                                     PrivacySDK.Lic.Alpha.AlphaHelper.UpdateAlphaMigratedFlag();
-                                    License = PrivacySDK.Lic.LicenseHelper.GetCalriVoLicense();
+                                    License = PrivacySDK.Lic.LicenseHelper.GetAVGAntiTrackLicense();
                                 }
                             }
                         }

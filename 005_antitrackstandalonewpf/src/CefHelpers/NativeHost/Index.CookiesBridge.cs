@@ -406,21 +406,21 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
             var list = new List<BrowserAttribute>();
             try {
                 if (settings.IsAddressBarHistory)
-                    list.Add(BrowserAttribute.AddressBar);
+                    list.Add(BrowserAttribute.AddressBarHistory);
                 if (settings.IsAutocomplete)
                     list.Add(BrowserAttribute.Autocomplete);
                 if (settings.IsBrowserCache)
                     list.Add(BrowserAttribute.BrowserCache);
                 if (settings.IsFlashCookies)
-                    list.Add(BrowserAttribute.Flash);
+                    list.Add(BrowserAttribute.FlashCookies);
                 if (settings.IsHttpCookies)
-                    list.Add(BrowserAttribute.Http);
+                    list.Add(BrowserAttribute.HTTPCookies);
                 if (settings.IsMicrosoftSilverlight)
-                    list.Add(BrowserAttribute.Silverlight);
+                    list.Add(BrowserAttribute.MicrosoftSilverlight);
                 if (settings.IsTemporaryInternetFiles)
                     list.Add(BrowserAttribute.TemporaryInternetFiles);
                 if (settings.IsWebsiteHistory)
-                    list.Add(BrowserAttribute.WebHistory);
+                    list.Add(BrowserAttribute.WebsiteHistory);
             } catch (Exception ex) {
                 PrivacyCore.PrivacyCore.Instance?.LogHelper?.Logger?.Error<Exception>(ex);
             }

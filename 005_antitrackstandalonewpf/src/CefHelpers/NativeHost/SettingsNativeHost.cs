@@ -2,7 +2,6 @@ using CefSharp;
 using Newtonsoft.Json;
 using PrivacyCore;
 using PrivacyCore.Helper;
-using PrivacyCore.Models.AppModels;
 using static PrivacyCore.Models.Constants;
 using PrivacySDK.Lic.Alpha;
 using System;
