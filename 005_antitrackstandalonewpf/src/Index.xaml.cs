@@ -2614,7 +2614,7 @@ namespace antitrack_standalone_wpf
                             if (appNativeHost.reportsNativeHost.trackingSkip >= skipData)
                                 skipData = appNativeHost.reportsNativeHost.trackingSkip + appNativeHost.reportsNativeHost.nextDataCount;
                             List<Trackings> ts = appNativeHost.reportsNativeHost.UpdateTrackingTabDetails(0, skipData, (int)appNativeHost?.reportsNativeHost?.selectedRange, (int)appNativeHost?.reportsNativeHost?.selectedType);
-                            var topTracks = appNativeHost.reportsNativeHost.GetTopTrackingWebsites();
+                            var topTracks = appNativeHost.reportsNativeHost.GetTopTrackingWebsites(7);
 
                             int skipDataFingerprint = appNativeHost.reportsNativeHost.initialDataCount;
                             if (appNativeHost.reportsNativeHost.fingerprintSkip >= skipDataFingerprint)
