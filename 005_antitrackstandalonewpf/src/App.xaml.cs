@@ -126,11 +126,11 @@ namespace antitrack_standalone_wpf
 
         #region Start state from Windows
 
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        [StructLayout(LayoutKind.Sequential)]
         private struct STARTUPINFO
         {
             public int cb;
-            public string lpReserved, lpDesktop, lpTitle;
+            public IntPtr lpReserved, lpDesktop, lpTitle;
             public int dwX, dwY, dwXSize, dwYSize, dwXCountChars, dwYCountChars, dwFillAttribute, dwFlags;
             public short wShowWindow, cbReserved2;
             public IntPtr lpReserved2, hStdInput, hStdOutput, hStdError;
