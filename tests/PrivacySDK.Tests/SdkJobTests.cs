@@ -168,12 +168,14 @@ namespace PrivacySDK.Tests
         public void PrivacyScoreRisesWhenChromeIsProtected()
         {
             var cfg = Core.ConfigHelper;
-            cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesNetFilter, "false");
+            // As on a fresh install: the filter setting was never written.
+            cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesNetFilter, "");
             cfg.UpdateValueByKey(Constants.ConfigKey.CookieClearIntervalCH, "1");
             cfg.UpdateValueByKey(Constants.ConfigKey.CookieClearIntervalFF, "1");
             cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesFF, "false");
             cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesCH, "false");
             int? unprotected = Sdk.GetPrivacyScore(false);
+            Assert.NotNull(unprotected);
 
             cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesCH, "true");
             int? protectedChrome = Sdk.GetPrivacyScore(false);

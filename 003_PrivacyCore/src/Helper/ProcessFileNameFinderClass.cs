@@ -35,7 +35,15 @@ namespace PrivacyCore.Helper
                     {
                         // Other users' and protected processes deny access to their modules.
                     }
-                    files.Add(string.IsNullOrEmpty(path) ? process.ProcessName + ".exe" : Path.GetFileName(path));
+                    try
+                    {
+                        files.Add(string.IsNullOrEmpty(path) ? process.ProcessName + ".exe" : Path.GetFileName(path));
+                    }
+                    catch (Exception)
+                    {
+                        // The process ended while the list was read.
+                        continue;
+                    }
                     if (!string.IsNullOrEmpty(path))
                         files.Add(path);
                 }

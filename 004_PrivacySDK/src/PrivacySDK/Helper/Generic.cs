@@ -30,7 +30,7 @@ namespace PrivacySDK.Helper
 
                 // A missing config helper or value converts to false, so there is no bonus and no
                 // exception.
-                if (Convert.ToBoolean(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(Constants.ConfigKey.GlobalFGChangesNetFilter)))
+                if (bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(Constants.ConfigKey.GlobalFGChangesNetFilter), out bool netFilterOn) && netFilterOn)
                 {
                     score += 20;
                 }
