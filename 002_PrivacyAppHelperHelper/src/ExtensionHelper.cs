@@ -14,96 +14,83 @@ namespace PrivacyAppHelper.Helper
         /// <summary>
         /// Deletes Extensions\&lt;id&gt; in every Chrome profile folder.
         /// </summary>
-        public static bool ChromeRemoveExtension(string extensionId)
+        public static void ChromeRemoveExtension(string extensionId)
         {
-            if (!IsExtensionId(extensionId))
+            if (string.IsNullOrWhiteSpace(extensionId))
             {
-                return false;
+                return;
             }
             string userData = PrivacyCore.PrivacyCore.Instance?.CommonHelper?.GetLocalAppDataPath() + "\\Google\\Chrome\\User Data";
-            return RemoveFromProfiles(userData, "Extensions\\" + extensionId, false);
+            RemoveFromProfiles(userData, "Extensions\\" + extensionId, false);
         }
 
         /// <summary>
         /// Deletes Extensions\&lt;id&gt; in Opera's profile folder.
         /// </summary>
-        public static bool OperaRemoveExtension(string extensionId)
+        public static void OperaRemoveExtension(string extensionId)
         {
-            if (!IsExtensionId(extensionId))
+            if (string.IsNullOrWhiteSpace(extensionId))
             {
-                return false;
+                return;
             }
             string profile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Opera Software\\Opera Stable";
-            return RemoveFromProfile(profile + "\\Extensions\\" + extensionId, false);
+            RemoveFromProfile(profile + "\\Extensions\\" + extensionId, false);
         }
 
         /// <summary>
         /// Deletes extensions\&lt;id&gt;.xpi in every Firefox profile, the reverse of PrivacySDK's
         /// InstallFirefoxExtensionByCopyXPI.
         /// </summary>
-        public static bool FirefoxRemoveExtension(string extensionId)
+        public static void FirefoxRemoveExtension(string extensionId)
         {
-            if (!IsExtensionId(extensionId))
+            if (string.IsNullOrWhiteSpace(extensionId))
             {
-                return false;
+                return;
             }
             string profiles = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Mozilla\\Firefox\\Profiles";
-            return RemoveFromProfiles(profiles, "extensions\\" + extensionId + ".xpi", true);
+            RemoveFromProfiles(profiles, "extensions\\" + extensionId + ".xpi", true);
         }
 
         #endregion
 
         #region Private Methods
 
-        /// <summary>
-        /// An empty id or one holding a path would delete more than one extension.
-        /// </summary>
-        private static bool IsExtensionId(string extensionId)
+        private static void RemoveFromProfiles(string profilesFolder, string relativePath, bool isFile)
         {
-            return !string.IsNullOrWhiteSpace(extensionId) && extensionId.IndexOfAny(new[] { '\\', '/' }) < 0 && !extensionId.Contains("..");
-        }
-
-        private static bool RemoveFromProfiles(string profilesFolder, string relativePath, bool isFile)
-        {
-            bool removed = false;
             try
             {
                 if (!Directory.Exists(profilesFolder))
                 {
-                    return false;
+                    return;
                 }
                 foreach (string profile in Directory.GetDirectories(profilesFolder))
                 {
-                    removed |= RemoveFromProfile(profile + "\\" + relativePath, isFile);
+                    RemoveFromProfile(profile + "\\" + relativePath, isFile);
                 }
             }
             catch (Exception ex)
             {
                 PrivacyCore.PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
             }
-            return removed;
         }
 
-        private static bool RemoveFromProfile(string path, bool isFile)
+        private static void RemoveFromProfile(string path, bool isFile)
         {
             try
             {
                 if (isFile && File.Exists(path))
                 {
                     File.Delete(path);
-                    return true;
                 }
                 if (!isFile && Directory.Exists(path))
                 {
                     Directory.Delete(path, true);
-                    return true;
                 }
             }
             catch (Exception ex)
             {
                 PrivacyCore.PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
             }
-            return false;
         }
 
         #endregion

@@ -10,18 +10,33 @@ namespace PrivacyAppHelper.Tests
 {
     // Runs PrivacyAppHelper.exe under Mono the way the installer does, one process per job, on a
     // temporary data root, home and registry store (Mono keeps HKLM under MONO_REGISTRY_PATH).
-    public class PrivacyAppHelperTests : IDisposable
+    public class PrivacyAppHelperTests : IDisposable, IClassFixture<PrivacyAppHelperTests.Store>
     {
-        private const string Uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINAntiTrack";
         private const string ChromeHost = @"SOFTWARE\Google\Chrome\NativeMessagingHosts\com.midalin.antitrack.chrome";
         private const string FirefoxHost = @"SOFTWARE\Mozilla\NativeMessagingHosts\MIDALINAntiTrackNativeMessaging";
         private static readonly string RegistryStore = NewDir();
+        private static readonly string Install = Path.Combine(RegistryStore, "install");
 
         private readonly string root = NewDir();
 
-        static PrivacyAppHelperTests()
+        // Mono reads MONO_REGISTRY_PATH once a process. On a 64-bit system PrivacyCore reads
+        // InstallLocation from the Wow6432Node key first, so the installer's value goes there.
+        public sealed class Store : IDisposable
         {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryStore);
+            public Store()
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryStore);
+                Directory.CreateDirectory(Install);
+                using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINAntiTrack"))
+                {
+                    key.SetValue("InstallLocation", "\"" + Install + "\"");
+                }
+            }
+
+            public void Dispose()
+            {
+                Directory.Delete(RegistryStore, true);
+            }
         }
 
         public void Dispose()
@@ -44,17 +59,6 @@ namespace PrivacyAppHelper.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
             Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
-        }
-
-        private string InstallLocation()
-        {
-            string install = Path.Combine(root, "install");
-            Directory.CreateDirectory(install);
-            using (var key = Registry.LocalMachine.CreateSubKey(Uninstall))
-            {
-                key.SetValue("InstallLocation", "\"" + install + "\"");
-            }
-            return install;
         }
 
         private void Run(params string[] args)
@@ -85,9 +89,9 @@ namespace PrivacyAppHelper.Tests
         [Fact]
         public void NativeMessagingKeysAreWrittenThenDeleted()
         {
-            string install = InstallLocation();
-            string chromeManifest = Path.Combine(install, @"Support\NativeHelper\com.midalin.antitrack.chrome.json");
-            Script(Path.Combine(install, "Support", "NativeHelper", "com.midalin.antitrack.chrome.json"), "");
+            string chromeManifest = Path.Combine(Install, @"Support\NativeHelper\com.midalin.antitrack.chrome.json");
+            Directory.CreateDirectory(Path.Combine(Install, "Support", "NativeHelper"));
+            File.WriteAllText(Path.Combine(Install, "Support", "NativeHelper", "com.midalin.antitrack.chrome.json"), "");
 
             Run("installdriver", "extensionnativebat");
             Assert.Equal(chromeManifest, Manifest(ChromeHost));
@@ -112,8 +116,7 @@ namespace PrivacyAppHelper.Tests
         [Fact]
         public void DriverInstallRunsTheInstallersDriverProgramThroughCmd()
         {
-            string install = InstallLocation();
-            Script(Path.Combine(install, "NetFilter", "BatchFiles", "InstallMIDALINAntiTrackSupportDrivers_x64.exe"),
+            Script(Path.Combine(Install, "NetFilter", "BatchFiles", "InstallMIDALINAntiTrackSupportDrivers_x64.exe"),
                 "echo ran > \"" + Path.Combine(root, "marker.txt") + "\"");
 
             Run("installdriver", "--param=NetFilter");

@@ -42,16 +42,30 @@ namespace UninstallTrackOfDriversAndFiles.Tests
         public void RunsTheBatchBesideTheExe()
         {
             string dir = PrepareFolder(withBatch: true);
-            Assert.Equal(0, Run(dir));
-            Assert.Equal("ran", File.ReadAllText(Path.Combine(dir, "marker.txt")).Trim());
+            try
+            {
+                Assert.Equal(0, Run(dir));
+                Assert.Equal("ran", File.ReadAllText(Path.Combine(dir, "marker.txt")).Trim());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
         public void WithoutTheBatchEndsNormallyAndRunsNothing()
         {
             string dir = PrepareFolder(withBatch: false);
-            Assert.Equal(0, Run(dir));
-            Assert.Equal(new[] { Path.Combine(dir, "UninstallTrackOfDriversAndFiles.exe") }, Directory.GetFiles(dir));
+            try
+            {
+                Assert.Equal(0, Run(dir));
+                Assert.Equal(new[] { Path.Combine(dir, "UninstallTrackOfDriversAndFiles.exe") }, Directory.GetFiles(dir));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
