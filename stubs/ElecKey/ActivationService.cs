@@ -4,7 +4,7 @@ namespace Ekasrv
 {
     public class ActivationService
     {
-        public const int KeyNotFound = 101;
+        private const int KeyNotFound = 101;
 
         protected int m_nErrCode;
         protected string m_strErrStr = "";

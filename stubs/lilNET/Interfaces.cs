@@ -30,39 +30,22 @@ namespace lilNET
 
     public interface ILicenseLogicSettings
     {
-        int GetInterfaceVersion();
-        bool UseStageServers();
-        string GetProductId();
-        string GetSetupGuid();
-        string GetSetupCookie();
-        string GetAppVersion();
-        string GetLicenseFilePath();
-        string GetActiveProductRegistryKey();
-        bool GetActiveProductUse32bitRegistry();
-        string GetCountryCode();
     }
 
     public interface IAccountSettings
     {
-        int GetInterfaceVersion();
-        bool EnablePushNotifications();
     }
 
     public interface ILicenseLogicCallbacks
     {
-        int GetInterfaceVersion();
-        void LicenseChanged(ILicense oldLicense, ILicense newLicense);
     }
 
     public interface IValueStorageCallbacks
     {
-        void StoreValue(string key, string val);
-        string LoadValue(string key);
     }
 
     public interface IAccountCallbacks
     {
-        void AccountChanged();
     }
 
     public abstract class CrossProductLicensingSettings
@@ -81,7 +64,7 @@ namespace lilNET
         List<string> GetAvailableTrials();
         void AcceptTrial(string trial);
         void SwitchToTrial();
-        void InsertActivationCode(string walletKey, string containerId, string correlationId, string requestId = null);
+        void InsertActivationCode(string walletKey, string containerId, string correlationId, string requestId);
     }
 
     public interface ICrossProductLicensing

@@ -6,7 +6,7 @@ namespace lilNET
 {
     public class LicenseLogic : ILicenseLogic
     {
-        public const uint KeyNotFound = 101;
+        private const uint KeyNotFound = 101;
 
         private readonly ILicense none = new NoLicense();
 
@@ -19,7 +19,7 @@ namespace lilNET
         public List<string> GetAvailableTrials() => new List<string>();
         public void AcceptTrial(string trial) => throw Refused();
         public void SwitchToTrial() => throw Refused();
-        public void InsertActivationCode(string walletKey, string containerId, string correlationId, string requestId = null) => throw Refused();
+        public void InsertActivationCode(string walletKey, string containerId, string correlationId, string requestId) => throw Refused();
 
         internal static LilException Refused() => new LilException(KeyNotFound, "The licence server knows no such key or trial.");
 

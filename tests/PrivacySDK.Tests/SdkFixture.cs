@@ -9,8 +9,8 @@ namespace PrivacySDK.Tests
 {
     /// <summary>
     /// Once per test process: a fresh data root (LOCALAPPDATA, and its Roaming folder as Mono's
-    /// ApplicationData), HKLM kept under it, Chrome and Firefox registered in App Paths, the
-    /// database from Schema.sql, then PrivacyCore.Instance.InitializeProduct(MIDALINAntiTrack).
+    /// ApplicationData), HKLM kept under it, the product's HKCU key cleared, Chrome and Firefox
+    /// registered in App Paths, the database from Schema.sql, then PrivacyCore.Instance.InitializeProduct(MIDALINAntiTrack).
     /// </summary>
     public class SdkFixture : IDisposable
     {
@@ -19,13 +19,16 @@ namespace PrivacySDK.Tests
         public static string Roaming => Path.Combine(DataRoot, "Roaming");
         public static string Bin => Path.Combine(DataRoot, "bin");
         public const string HklmProduct = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINAntiTrack";
+        public const string HkcuProduct = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINTimenVersion";
 
         public SdkFixture()
         {
             Environment.SetEnvironmentVariable("LOCALAPPDATA", DataRoot);
-            Environment.SetEnvironmentVariable("APPDATA", Roaming);
+            Environment.SetEnvironmentVariable("localappdata", DataRoot);
+            Environment.SetEnvironmentVariable("appdata", Roaming);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Roaming);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(DataRoot, "registry"));
+            Registry.CurrentUser.DeleteSubKeyTree(HkcuProduct, false);
             Directory.CreateDirectory(Path.Combine(AppRoot, "MIDALINAntiTrackFiles"));
             Directory.CreateDirectory(Path.Combine(AppRoot, "Data"));
             Directory.CreateDirectory(Bin);

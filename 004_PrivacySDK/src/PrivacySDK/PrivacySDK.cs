@@ -24,7 +24,7 @@ namespace PrivacySDK
         /// </summary>
         public static List<BrowserDetails> BrowserDetails
         {
-            get { return browserDetails ?? (browserDetails = PrivacyCore.PrivacyCore.Instance.BrowserHelper?.GetBrowsers(out _) ?? new List<BrowserDetails>()); }
+            get { return browserDetails ?? (browserDetails = PrivacyCore.PrivacyCore.Instance.BrowserHelper?.GetBrowsers(out _)) ?? new List<BrowserDetails>(); }
             set { browserDetails = value; }
         }
 

@@ -6,6 +6,7 @@ using PrivacyCore;
 using Newtonsoft.Json;
 using PrivacySDK.Models;
 using PrivacyCore.Models;
+using IPM.Lic.LicMigDataModels;
 using PrivacyCore.Helper;
 using PrivacyCore.Models.Enum;
 
