@@ -4,7 +4,6 @@ using PrivacyCore.Helper;
 using PrivacyCore.Models.Enum;
 using System;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using Constants = PrivacyCore.Models.Constants;
@@ -24,8 +23,8 @@ namespace antitrack_standalone_wpf
         public static string[] Args { get; private set; }
         /* Tray icon, created by Index */
         public static WinForms.NotifyIcon TrayIcon { get; set; }
-        /* Windows asked for a minimised start (e.g. a shortcut set to run minimised) */
-        public static bool ShouldBeMinimized { get; private set; }
+        /* Start the main window minimised */
+        public static bool ShouldBeMinimized { get; set; }
 
         /* Held while this instance runs */
         private static Mutex singleInstance;
@@ -39,7 +38,7 @@ namespace antitrack_standalone_wpf
         {
             try
             {
-                Args = e.Args ?? new string[0];
+                Args = e.Args;
                 PrivacyCore.PrivacyCore.Instance.InitializeProduct(Products.MIDALINAntiTrack);
                 PrivacyCore.PrivacyCore.Instance.LogHelper?.Logger?.Info("Start " + string.Join(" ", Args));
 
@@ -50,15 +49,9 @@ namespace antitrack_standalone_wpf
                     return;
                 }
 
-                ShouldBeMinimized = StartedMinimized();
-
                 // The main page binds "app" with RegisterAsyncJsObject, IPM pages with RegisterJsObject.
                 CefSharpSettings.LegacyJavascriptBindingEnabled = true;
-                CefSharpSettings.WcfEnabled = true;
-                var settings = new CefSettings
-                {
-                    CachePath = PrivacyCore.PrivacyCore.Instance.GetLocalAppDataPathWithAppName() + "\\Cache"
-                };
+                var settings = new CefSettings();
                 settings.RegisterScheme(new CefCustomScheme
                 {
                     SchemeName = "https",
@@ -69,6 +62,7 @@ namespace antitrack_standalone_wpf
 
                 // One routing for the app's licence listener and PrivacySDK's Alpha requests.
                 Index.eRouting = new lilNET.EventRouting();
+                PrivacySDK.Lic.Alpha.AlphaHelper.Initialize(Index.eRouting);
 
                 MainWindow = new Index();
                 MainWindow.Show();
@@ -123,37 +117,5 @@ namespace antitrack_standalone_wpf
                 ev.Set();
             }
         }
-
-        #region Start state from Windows
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct STARTUPINFO
-        {
-            public int cb;
-            public IntPtr lpReserved, lpDesktop, lpTitle;
-            public int dwX, dwY, dwXSize, dwYSize, dwXCountChars, dwYCountChars, dwFillAttribute, dwFlags;
-            public short wShowWindow, cbReserved2;
-            public IntPtr lpReserved2, hStdInput, hStdOutput, hStdError;
-        }
-
-        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
-        private static extern void GetStartupInfo(out STARTUPINFO lpStartupInfo);
-
-        /// <summary>True when the starter asked for a minimised window (SW_SHOWMINIMIZED, SW_MINIMIZE, SW_SHOWMINNOACTIVE).</summary>
-        private static bool StartedMinimized()
-        {
-            try
-            {
-                GetStartupInfo(out STARTUPINFO info);
-                return (info.dwFlags & 1) != 0 && (info.wShowWindow == 2 || info.wShowWindow == 6 || info.wShowWindow == 7);
-            }
-            catch (Exception warn)
-            {
-                PrivacyCore.PrivacyCore.Instance?.LogHelper?.Logger?.Warn(warn, nameof(StartedMinimized));
-                return false;
-            }
-        }
-
-        #endregion
     }
 }

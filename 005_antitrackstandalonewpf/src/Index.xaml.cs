@@ -344,24 +344,11 @@ namespace antitrack_standalone_wpf
         }
 
         /// <summary>
-        /// Refreshes the licence details after a page action (activation, trial, onboarding).
-        /// enableWait: first wait for the licence task started at launch.
-        /// isClosed: the page is gone, so no change is sent to it.
+        /// Refreshes the licence details after a page action.
         /// </summary>
         public void UpdateLicenseDetails(bool enableWait, bool isClosed)
         {
-            try
-            {
-                if (enableWait)
-                {
-                    tskUpdateLicenseDetails?.Wait();
-                }
-                UpdateLicenseDetails(fromLaunch: isClosed);
-            }
-            catch (Exception ex)
-            {
-                PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Error(ex, nameof(UpdateLicenseDetails));
-            }
+            UpdateLicenseDetails();
         }
 
         /// <summary>

@@ -41,7 +41,6 @@ namespace CefSharp
     public interface IJavascriptObjectRepository
     {
         void Register(string name, object objectToBind, bool isAsync, BindingOptions options);
-        bool IsBound(string name);
     }
 
     internal class JavascriptObjectRepository : IJavascriptObjectRepository
@@ -50,14 +49,8 @@ namespace CefSharp
 
         public void Register(string name, object objectToBind, bool isAsync, BindingOptions options)
         {
-            if (!isAsync && !CefSharpSettings.WcfEnabled)
-            {
-                throw new InvalidOperationException("Synchronous bindings need CefSharpSettings.WcfEnabled = true.");
-            }
             objects[name] = objectToBind ?? throw new ArgumentNullException(nameof(objectToBind));
         }
-
-        public bool IsBound(string name) => objects.ContainsKey(name);
     }
 }
 

@@ -1,6 +1,5 @@
 // Stand-in for CefSharp's start-up types (Cef, CefSettings, CefSharpSettings, CefCustomScheme):
-// they record the settings; no Chromium engine is started.
-using System.Collections.Generic;
+// they take the settings; no Chromium engine is started.
 
 namespace CefSharp
 {
@@ -9,7 +8,7 @@ namespace CefSharp
     {
         public static bool IsInitialized { get; private set; }
 
-        /// <summary>Records the settings; returns true as the engine start would.</summary>
+        /// <summary>Returns true as the engine start would.</summary>
         public static bool Initialize(CefSettings settings)
         {
             IsInitialized = settings != null;
@@ -25,12 +24,8 @@ namespace CefSharp
     /// <summary>Settings handed to <see cref="Cef.Initialize"/>.</summary>
     public class CefSettings
     {
-        public string CachePath { get; set; }
-        public List<CefCustomScheme> CefCustomSchemes { get; } = new List<CefCustomScheme>();
-
         public void RegisterScheme(CefCustomScheme cefCustomScheme)
         {
-            CefCustomSchemes.Add(cefCustomScheme);
         }
     }
 
@@ -63,15 +58,8 @@ namespace CefSharp.SchemeHandler
     /// <summary>Serves files below a folder for a scheme/host.</summary>
     public class FolderSchemeHandlerFactory : ISchemeHandlerFactory
     {
-        public string RootFolder { get; }
-        public string HostName { get; }
-        public string DefaultPage { get; }
-
         public FolderSchemeHandlerFactory(string rootFolder, string schemeName = null, string hostName = null, string defaultPage = "index.html")
         {
-            RootFolder = rootFolder;
-            HostName = hostName;
-            DefaultPage = defaultPage;
         }
     }
 }

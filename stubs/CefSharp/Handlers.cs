@@ -25,12 +25,12 @@ namespace CefSharp
         bool Clear();
     }
 
-    public enum CefMenuCommand { NotFound = -1 }
+    public enum CefMenuCommand { }
 
     [System.Flags]
-    public enum CefEventFlags : uint { None = 0 }
+    public enum CefEventFlags : uint { }
 
-    public enum WindowOpenDisposition { Unknown, CurrentTab, SingletonTab, NewForegroundTab, NewBackgroundTab, NewPopup, NewWindow, SaveToDisk, OffTheRecord, IgnoreAction }
+    public enum WindowOpenDisposition { }
 
     public interface IContextMenuHandler
     {
@@ -82,11 +82,11 @@ namespace CefSharp
         public LoadErrorEventArgs(string failedUrl, CefErrorCode errorCode) { FailedUrl = failedUrl; ErrorCode = errorCode; }
     }
 
-    public enum CefErrorCode { None = 0, Failed = -2, Aborted = -3 }
+    public enum CefErrorCode { Failed = -2, Aborted = -3 }
 }
 
 namespace CefSharp.Enums
 {
     [System.Flags]
-    public enum DragOperationsMask : uint { None = 0, Copy = 1, Link = 2, Generic = 4, Private = 8, Move = 16, Delete = 32, Every = uint.MaxValue }
+    public enum DragOperationsMask : uint { }
 }

@@ -58,8 +58,7 @@ namespace antitrack_standalone_wpf.AppHelper
         }
 
         /// <summary>
-        /// URL of an IPM element for this installation: product, licence, language, version and the
-        /// IPM parameters. Empty on error.
+        /// URL of an IPM element with the IPM parameters. Empty on error.
         /// </summary>
         public string GetCustomElemUrl(int elementId)
         {
@@ -67,13 +66,6 @@ namespace antitrack_standalone_wpf.AppHelper
             {
                 var query = HttpUtility.ParseQueryString(string.Empty);
                 query["elem"] = elementId.String();
-                query["product"] = PrivacyCore.PrivacyCore.Instance.Product.String();
-                query["title"] = ProductTitle;
-                query["lic"] = Index.License.String();
-                query["days"] = Index.DaysLeft.String();
-                query["lang"] = Index.AppLanguage.String();
-                query["ver"] = Index.BuildVersion;
-                query["guid"] = Index.GUID;
                 foreach (var key in AppParameters.Concat(LicenseParameters))
                 {
                     query[key] = PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKCUKeyValue(key).String();
@@ -103,8 +95,8 @@ namespace antitrack_standalone_wpf.AppHelper
         }
 
         /// <summary>
-        /// (Re)starts the hourly timer that sends the page a fresh banner URL; after a resume the URL
-        /// is sent at once.
+        /// Starts the hourly timer that sends the page a fresh banner URL; after a resume the URL is
+        /// sent at once.
         /// </summary>
         public void SyncIPMTimer(bool afterResume = false)
         {
@@ -116,9 +108,8 @@ namespace antitrack_standalone_wpf.AppHelper
                     {
                         ipmTimer = new DispatcherTimer { Interval = TimeSpan.FromHours(1) };
                         ipmTimer.Tick += (sender, e) => SendBannerUrl();
+                        ipmTimer.Start();
                     }
-                    ipmTimer.Stop();
-                    ipmTimer.Start();
                     if (afterResume)
                     {
                         SendBannerUrl();
@@ -152,7 +143,7 @@ namespace antitrack_standalone_wpf.AppHelper
         }
 
         /// <summary>
-        /// Opens an IPM page in a window with a header, beside the main window.
+        /// Opens an IPM page in a window with a header, in the middle of the screen.
         /// </summary>
         public void ShowModalLessWindow(string url, int width, int height)
         {

@@ -29,12 +29,17 @@ namespace PrivacySDK.Lic.Alpha
 
         /// <summary>
         /// Creates the licence logic, cross-product licensing and account from the settings and
-        /// callbacks in AlphaStructs; requests go through the given event routing.
+        /// callbacks in AlphaStructs; requests go through the given event routing. Once done, later
+        /// calls change nothing.
         /// </summary>
         public static bool Initialize(IEventRouting routing)
         {
             try
             {
+                if (licLogic != null)
+                {
+                    return true;
+                }
                 eRouting = routing;
                 settings = new LicenseLogicAndAccountSettings();
                 callbacks = new LicenseLogicAndAccountCallbacks();
