@@ -12,16 +12,6 @@ namespace System.Data.SqlServerCe
         public SqlCeConnection Connection { get; set; }
         public SqlCeParameterCollection Parameters { get; } = new SqlCeParameterCollection();
 
-        public SqlCeCommand()
-        {
-        }
-
-        public SqlCeCommand(string commandText, SqlCeConnection connection)
-        {
-            CommandText = commandText;
-            Connection = connection;
-        }
-
         public int ExecuteNonQuery()
         {
             var alter = SqlCeTranslator.AlterColumn(CommandText);

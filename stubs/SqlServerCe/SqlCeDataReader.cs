@@ -15,16 +15,9 @@ namespace System.Data.SqlServerCe
 
         public object this[string name] => inner[name];
 
-        public object this[int ordinal] => inner[ordinal];
-
         public bool Read()
         {
             return inner.Read();
-        }
-
-        public void Close()
-        {
-            inner.Close();
         }
 
         public void Dispose()

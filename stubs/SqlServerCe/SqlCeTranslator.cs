@@ -1,6 +1,5 @@
 // Stands in for the SQL Server Compact query engine: rewrites the T-SQL the code sends where
-// SQLite differs (information_schema views, DELETE without FROM, TOP n, GETDATE(), @@IDENTITY,
-// ALTER TABLE ... ALTER COLUMN).
+// SQLite differs (information_schema.columns, DELETE without FROM, TOP n, ALTER TABLE ... ALTER COLUMN).
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Text.RegularExpressions;
@@ -13,19 +12,13 @@ namespace System.Data.SqlServerCe
 
         private const string Columns =
             "(SELECT m.name AS table_name, p.name AS column_name, " +
-            "lower(trim(CASE WHEN instr(p.type, '(') > 0 THEN substr(p.type, 1, instr(p.type, '(') - 1) ELSE p.type END)) AS data_type, " +
-            "CASE p.\"notnull\" WHEN 0 THEN 'YES' ELSE 'NO' END AS is_nullable, p.dflt_value AS column_default, p.cid + 1 AS ordinal_position " +
+            "lower(trim(CASE WHEN instr(p.type, '(') > 0 THEN substr(p.type, 1, instr(p.type, '(') - 1) ELSE p.type END)) AS data_type " +
             "FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table')";
-
-        private const string Tables = "(SELECT name AS table_name FROM sqlite_master WHERE type = 'table')";
 
         public static string Translate(string sql)
         {
             sql = Regex.Replace(sql, @"\binformation_schema\.columns\b", Columns, Options);
-            sql = Regex.Replace(sql, @"\binformation_schema\.tables\b", Tables, Options);
             sql = Regex.Replace(sql, @"^\s*DELETE\s+(?!FROM\b)", "DELETE FROM ", Options);
-            sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "datetime('now', 'localtime')", Options);
-            sql = Regex.Replace(sql, @"@@IDENTITY\b", "last_insert_rowid()", Options);
             var top = Regex.Match(sql, @"^(\s*SELECT\s+(?:DISTINCT\s+)?)TOP\s*(\(\s*[^)]+\)|\d+)\s+(.*?)\s*;?\s*$", Options);
             if (top.Success)
                 sql = top.Groups[1].Value + top.Groups[3].Value + " LIMIT " + top.Groups[2].Value;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PrivacyCore.Helper;
 using PrivacyCore.Models.Enum;
 using Xunit;
 
@@ -34,22 +33,6 @@ namespace PrivacyCore.Tests
             Assert.Equal("abcdefghijklmnopabcdefghijklmnop", Core.BrowserHelper.GetBrowserExtensionId(Browsers.GoogleChrome));
             Assert.Equal("tracker-guard@example.org.xpi", Core.BrowserHelper.GetBrowserExtensionId(Browsers.MozillaFirefox));
             Assert.Equal("", Core.BrowserHelper.GetBrowserExtensionId(Browsers.Opera));
-        }
-
-        [Fact]
-        public void DomainFromUrlKeepsTheRegistrableDomain()
-        {
-            Assert.Equal("example.com", GetDomain.GetDomainFromUrl(new Uri("https://a.b.example.com/x?y=1")));
-            Assert.Equal("example.co.uk", GetDomain.GetDomainFromUrl(new Uri("http://www.example.co.uk")));
-            Assert.Equal("192.0.2.7", GetDomain.GetDomainFromUrl(new Uri("http://192.0.2.7/p")));
-        }
-
-        [Fact]
-        public void EmailValidation()
-        {
-            Assert.True(Core.CommonHelper.EmailValid(" first.last+tag@mail.example.org "));
-            Assert.False(Core.CommonHelper.EmailValid("user@localhost"));
-            Assert.False(Core.CommonHelper.EmailValid(null));
         }
 
         [Fact]

@@ -1,14 +1,15 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 using PrivacyCore.Models.Enum;
 using Xunit;
 
 namespace PrivacyCore.Tests
 {
     /// <summary>
-    /// Once per test process: a fresh data root as LOCALAPPDATA, the folders the installer makes,
-    /// the database, then PrivacyCore.Instance.InitializeProduct(MIDALINAntiTrack).
+    /// Once per test process: a fresh data root as LOCALAPPDATA, HKLM kept under it, the folders
+    /// the installer makes, the database, then PrivacyCore.Instance.InitializeProduct(MIDALINAntiTrack).
     /// </summary>
     public class CoreFixture : IDisposable
     {
@@ -20,6 +21,11 @@ namespace PrivacyCore.Tests
         public CoreFixture()
         {
             Environment.SetEnvironmentVariable("LOCALAPPDATA", DataRoot);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(DataRoot, "registry"));
+            // Network time and the internet probe point at this machine, where nothing answers.
+            RegistryKey config = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINAntiTrack\Config");
+            config.SetValue("TimeServer", "127.0.0.1");
+            config.SetValue("InternetProbeUri", "http://127.0.0.1:9/");
             Directory.CreateDirectory(Path.Combine(AppRoot, "MIDALINAntiTrackFiles"));
             Directory.CreateDirectory(Path.Combine(AppRoot, "Data"));
             CreateDatabase(DataRoot);

@@ -36,7 +36,7 @@ namespace PrivacyCore.Tests
         }
 
         [Fact]
-        public void EpochConversionsUseSecondsSince1970Utc()
+        public void ConversionsUseEpochSecondsAndEmptyStringForNull()
         {
             DateTime local = new DateTime(2024, 1, 15, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
             Assert.Equal(1705276800d, local.LocalToEpochNoNull());
@@ -47,11 +47,6 @@ namespace PrivacyCore.Tests
             Assert.Equal(DateTime.MinValue, ((object)null).EpochToLocalNoNull());
             Assert.Equal(1705276800, 1705276800.9d.ToInt());
             Assert.Equal(local, new DateTime(2024, 1, 15, 0, 0, 0, DateTimeKind.Unspecified).ToLocalDateTime());
-        }
-
-        [Fact]
-        public void StringGivesEmptyForNullAndMemberNameForEnum()
-        {
             Assert.Equal("", Extensions.String(null));
             Assert.Equal("GoogleChrome", ((Browsers?)Browsers.GoogleChrome).String());
             Assert.Equal("true", " True ".LTString());

@@ -31,7 +31,7 @@ namespace PrivacyCore.Helper
         {
             { Browsers.GoogleChrome, new[] { "chrome" } },
             { Browsers.MozillaFirefox, new[] { "firefox" } },
-            { Browsers.Opera, new[] { "opera", "launcher" } },
+            { Browsers.Opera, new[] { "opera" } },
             { Browsers.InternetExplorer, new[] { "iexplore" } },
             { Browsers.MicrosoftEdge, new[] { "msedge", "MicrosoftEdge" } },
         };
