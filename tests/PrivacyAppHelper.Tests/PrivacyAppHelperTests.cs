@@ -150,9 +150,7 @@ namespace PrivacyAppHelper.Tests
         public void EnsureDBEntriesFillsTheDatabaseKeepsValuesAndConvertsDateText()
         {
             string db = Path.Combine(Product, "Data", "MyTestSQLCompactDB.sdf");
-            Directory.CreateDirectory(Path.GetDirectoryName(db));
-            string schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Schema.sql");
-            Process.Start(new ProcessStartInfo("sqlite3", $"\"{db}\" \".read '{schema}'\"") { UseShellExecute = false }).WaitForExit();
+            Program.Tests.TestData.CreateDatabase(db);
             Config(db, "HasSeenHowTo", "False");
             Config(db, "InstallDate", "12/01/2020 10:00:00");
 

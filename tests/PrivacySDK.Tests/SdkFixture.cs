@@ -1,8 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using PrivacyCore.Models.Enum;
+using Program.Tests;
 using Xunit;
 
 namespace PrivacySDK.Tests
@@ -18,7 +18,6 @@ namespace PrivacySDK.Tests
         public static string AppRoot => Path.Combine(DataRoot, "MIDALINAntiTrack");
         public static string Roaming => Path.Combine(DataRoot, "Roaming");
         public static string Bin => Path.Combine(DataRoot, "bin");
-        public const string HklmProduct = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINAntiTrack";
         public const string HkcuProduct = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\MIDALINTimenVersion";
 
         public SdkFixture()
@@ -30,7 +29,6 @@ namespace PrivacySDK.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(DataRoot, "registry"));
             Registry.CurrentUser.DeleteSubKeyTree(HkcuProduct, false);
             Directory.CreateDirectory(Path.Combine(AppRoot, "MIDALINAntiTrackFiles"));
-            Directory.CreateDirectory(Path.Combine(AppRoot, "Data"));
             Directory.CreateDirectory(Bin);
 
             foreach (string browser in new[] { "chrome", "firefox" })
@@ -39,24 +37,10 @@ namespace PrivacySDK.Tests
                 File.Copy(typeof(SdkFixture).Assembly.Location, exe);
                 Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + browser + ".exe").SetValue("", exe);
             }
-            // Network time and the internet probe point at this machine, where nothing answers.
-            RegistryKey config = Registry.LocalMachine.CreateSubKey(HklmProduct + @"\Config");
-            config.SetValue("TimeServer", "127.0.0.1");
-            config.SetValue("InternetProbeUri", "http://127.0.0.1:9/");
-
-            CreateDatabase();
-            var core = PrivacyCore.PrivacyCore.Instance;
-            core.InitializeProduct(Products.MIDALINAntiTrack);
-            var cfg = core.ConfigHelper;
-            // The columns the installer helper adds to the new database.
-            cfg.CreateFieldIfNotExists("UA_Intercept", "BrowserFor", "NVARCHAR(32)", true, string.Empty);
-            cfg.CreateFieldIfNotExists("EllaLioEntries", "IsBlocked", "BIT", false, "1");
-            cfg.CreateFieldIfNotExists("EllaLioEntries", "Category", "NVARCHAR(64)", false, "'generic'");
-            cfg.CreateFieldIfNotExists("EllaLioEntries", "BrowserFor", "NVARCHAR(32)", true, string.Empty);
-            cfg.CreateFieldIfNotExists("EllaLioEntries", "TrackingScore", "NVARCHAR(32)", true, string.Empty);
-            cfg.CreateFieldIfNotExists("EllaLioEntries", "AvatarId", "INT", false, "-1");
-            cfg.CreateFieldIfNotExists("EllaLioEntries", "AvatarName", "nvarchar(256)", false, "-999");
-            cfg.CreateFieldIfNotExists("EllaLioEntries", "TrackersLost", "INT", false, "-1");
+            TestData.PointNetworkAtThisMachine();
+            TestData.CreateDatabase(Path.Combine(AppRoot, "Data", "MyTestSQLCompactDB.sdf"));
+            PrivacyCore.PrivacyCore.Instance.InitializeProduct(Products.MIDALINAntiTrack);
+            TestData.AddInstallerColumns();
         }
 
         public void Dispose()
@@ -64,17 +48,6 @@ namespace PrivacySDK.Tests
             try { Directory.Delete(DataRoot, true); } catch (IOException) { }
         }
 
-        private static void CreateDatabase()
-        {
-            string db = Path.Combine(AppRoot, "Data", "MyTestSQLCompactDB.sdf");
-            string schema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Schema.sql");
-            using (var sqlite = Process.Start(new ProcessStartInfo("sqlite3", $"\"{db}\" \".read '{schema}'\"") { UseShellExecute = false }))
-            {
-                sqlite.WaitForExit();
-                if (sqlite.ExitCode != 0)
-                    throw new InvalidOperationException("sqlite3 could not create " + db);
-            }
-        }
     }
 
     [CollectionDefinition("PrivacySDK")]
