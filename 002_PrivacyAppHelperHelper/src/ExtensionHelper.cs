@@ -47,7 +47,7 @@ namespace PrivacyAppHelper.Helper
             {
                 return;
             }
-            string profiles = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Mozilla\\Firefox\\Profiles";
+            string profiles = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Mozilla\\firefox\\Profiles";
             RemoveFromProfiles(profiles, "extensions\\" + extensionId + ".xpi", true);
         }
 

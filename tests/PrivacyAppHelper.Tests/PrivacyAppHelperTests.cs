@@ -179,7 +179,7 @@ namespace PrivacyAppHelper.Tests
         public void UninstallExtensionsRemovesTheGivenExtensionsOnly()
         {
             string chrome = Path.Combine(Local, "Google", "Chrome", "User Data", "Default", "Extensions");
-            string firefox = Path.Combine(root, "roaming", "Mozilla", "Firefox", "Profiles", "ab12.default", "extensions");
+            string firefox = Path.Combine(root, "roaming", "Mozilla", "firefox", "Profiles", "ab12.default", "extensions");
             Directory.CreateDirectory(Path.Combine(chrome, "gone", "1.0"));
             Directory.CreateDirectory(Path.Combine(chrome, "kept"));
             Directory.CreateDirectory(firefox);

@@ -37,7 +37,7 @@ namespace PrivacyCore.DBHelper
         /// Brackets the identifier and doubles any closing bracket. Example: "a]b" becomes
         /// "[a]]b]".
         /// </summary>
-        private static string QuoteName(string name)
+        internal static string QuoteName(string name)
         {
             return "[" + name.Replace("]", "]]") + "]";
         }

@@ -143,7 +143,7 @@ namespace PrivacyCore.DBHelper
                     string nullSql = isNullable ? " NULL" : " NOT NULL";
                     if (!string.IsNullOrEmpty(defaultSql))
                         nullSql += " DEFAULT " + defaultSql;
-                    dbcmd.CommandText = "ALTER TABLE " + QuoteName(table) + " ADD " + QuoteName(column) + " " + sqlType + nullSql;
+                    dbcmd.CommandText = "ALTER TABLE " + CommonDbHelper.QuoteName(table) + " ADD " + CommonDbHelper.QuoteName(column) + " " + sqlType + nullSql;
                     dbcmd.ExecuteNonQuery();
                 }
             }
@@ -259,11 +259,6 @@ namespace PrivacyCore.DBHelper
         {
             int back = (7 + (date.DayOfWeek - CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek)) % 7;
             return date.Date == DateTime.MinValue ? DateTime.MinValue : date.Date.AddDays(-back);
-        }
-
-        private static string QuoteName(string name)
-        {
-            return "[" + name.Replace("]", "]]") + "]";
         }
 
         #endregion

@@ -250,30 +250,11 @@ namespace PrivacyCore.Helper
         }
 
         /// <summary>
-        /// Asks every process with this image name ("chrome.exe") to close, and kills those still
-        /// running after 3 seconds.
+        /// Ends every process with this image name ("chrome.exe"), through CommonHelper.KillProcess.
         /// </summary>
         public void ShutdownBrowserProcess(string exeName)
         {
-            try
-            {
-                foreach (Process process in Process.GetProcessesByName(Path.GetFileNameWithoutExtension(exeName)))
-                {
-                    try
-                    {
-                        if (!process.CloseMainWindow() || !process.WaitForExit(3000))
-                            process.Kill();
-                    }
-                    catch (Exception ex)
-                    {
-                        PrivacyCore.Instance?.LogHelper?.Logger?.Warn(ex);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
-            }
+            PrivacyCore.Instance.CommonHelper.KillProcess(exeName);
         }
 
         #endregion
