@@ -25,3 +25,12 @@ CREATE TABLE UA_Intercept (
     Flag2 BIT NOT NULL DEFAULT 0,
     Flag3 BIT NOT NULL DEFAULT 0
 );
+
+
+-- Settings read before anything writes them (the privacy score, scheduled fingerprint changes):
+-- fingerprint changes for Chrome, Firefox and Internet Explorer and the network filter start off.
+INSERT INTO Config ([Key], [Value]) VALUES
+    ('GlobalFGChangesCH', 'false'),
+    ('GlobalFGChangesFF', 'false'),
+    ('GlobalFGChangesIE', 'false'),
+    ('GlobalFGChangesNetFilter', 'false');

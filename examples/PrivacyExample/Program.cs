@@ -26,7 +26,11 @@ namespace PrivacyExample
         private static int Main(string[] args)
         {
             if (args.Length > 0)
+            {
+                // The code reads the data root under both names (Mono's are case-sensitive).
                 Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.GetFullPath(args[0]));
+                Environment.SetEnvironmentVariable("localappdata", Path.GetFullPath(args[0]));
+            }
             Console.WriteLine("data root: " + Environment.GetEnvironmentVariable("LOCALAPPDATA"));
 
             var core = PrivacyCore.PrivacyCore.Instance;

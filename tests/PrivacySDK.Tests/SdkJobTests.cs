@@ -12,6 +12,7 @@ using PrivacyCore.Models.Enum;
 using PrivacySDK.Lic;
 using PrivacySDK.Lic.Alpha;
 using PrivacySDK.Models.Enum;
+using Program.Tests;
 using Xunit;
 using License = PrivacyCore.Models.Enum.License;
 
@@ -167,21 +168,33 @@ namespace PrivacySDK.Tests
         [Fact]
         public void PrivacyScoreRisesWhenChromeIsProtected()
         {
-            var cfg = Core.ConfigHelper;
-            // As on a fresh install: the filter setting was never written.
-            cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesNetFilter, "");
-            cfg.UpdateValueByKey(Constants.ConfigKey.CookieClearIntervalCH, "1");
-            cfg.UpdateValueByKey(Constants.ConfigKey.CookieClearIntervalFF, "1");
-            cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesFF, "false");
-            cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesCH, "false");
-            int? unprotected = Sdk.GetPrivacyScore(false);
+            // A fresh install's database as Schema.sql makes it, with Internet Explorer installed too.
+            string db = Core.GetDBPath().Replace('\\', '/');
+            File.Delete(db);
+            TestData.CreateDatabase(db);
+            TestData.AddInstallerColumns();
+            const string ie = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\iexplore.exe";
+            Registry.LocalMachine.CreateSubKey(ie).SetValue("", typeof(SdkJobTests).Assembly.Location);
+            try
+            {
+                var cfg = Core.ConfigHelper;
+                foreach (string key in new[] { Constants.ConfigKey.CookieClearIntervalCH, Constants.ConfigKey.CookieClearIntervalFF, Constants.ConfigKey.CookieClearIntervalIE })
+                    cfg.UpdateValueByKey(key, "1");
+                Core.RegistryHelper.SaveHKCUKeyValue("PrivacyScore", "");
+                int? unprotected = Sdk.GetPrivacyScore(false);
+                Assert.Equal(unprotected.String(), Core.RegistryHelper.GetHKCUKeyValue("PrivacyScore").String());
 
-            cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesCH, "true");
-            int? protectedChrome = Sdk.GetPrivacyScore(false);
+                cfg.UpdateValueByKey(Constants.ConfigKey.GlobalFGChangesCH, "true");
+                int? protectedChrome = Sdk.GetPrivacyScore(false);
 
-            // Chrome's own 10 points, and 10 for each of the three browsers not installed.
-            Assert.Equal(unprotected + 40, protectedChrome);
-            Assert.Equal(protectedChrome.String(), Core.RegistryHelper.GetHKCUKeyValue("PrivacyScore").String());
+                // Chrome's own 10 points, and 10 for each of the two browsers not installed.
+                Assert.Equal(unprotected + 30, protectedChrome);
+                Assert.Equal(protectedChrome.String(), Core.RegistryHelper.GetHKCUKeyValue("PrivacyScore").String());
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(ie, false);
+            }
         }
 
         [Fact]

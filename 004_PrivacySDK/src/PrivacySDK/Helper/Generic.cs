@@ -28,9 +28,9 @@ namespace PrivacySDK.Helper
             {
                 int? score = 0;
 
-                // A missing config helper or value converts to false, so there is no bonus and no
-                // exception.
-                if (bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(Constants.ConfigKey.GlobalFGChangesNetFilter), out bool netFilterOn) && netFilterOn)
+                // A missing config helper converts to false, so there is no bonus and no exception.
+                // The setting's row comes with the database (Schema.sql).
+                if (Convert.ToBoolean(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(Constants.ConfigKey.GlobalFGChangesNetFilter)))
                 {
                     score += 20;
                 }
