@@ -6,18 +6,14 @@ namespace CefSharp
     /// <summary>Global start and stop of the (absent) browser engine.</summary>
     public static class Cef
     {
-        public static bool IsInitialized { get; private set; }
-
-        /// <summary>Returns true as the engine start would.</summary>
+        /// <summary>No engine starts, so it reports false.</summary>
         public static bool Initialize(CefSettings settings)
         {
-            IsInitialized = settings != null;
-            return IsInitialized;
+            return false;
         }
 
         public static void Shutdown()
         {
-            IsInitialized = false;
         }
     }
 

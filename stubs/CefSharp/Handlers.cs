@@ -62,27 +62,20 @@ namespace CefSharp
         public int Width { get; }
         public int Height { get; }
         public bool Draggable { get; }
-
-        public DraggableRegion(int width, int height, int x, int y, bool draggable)
-        {
-            Width = width; Height = height; X = x; Y = y; Draggable = draggable;
-        }
     }
 
     public class LoadingStateChangedEventArgs : System.EventArgs
     {
         public bool IsLoading { get; }
-        public LoadingStateChangedEventArgs(bool isLoading) { IsLoading = isLoading; }
     }
 
     public class LoadErrorEventArgs : System.EventArgs
     {
         public string FailedUrl { get; }
         public CefErrorCode ErrorCode { get; }
-        public LoadErrorEventArgs(string failedUrl, CefErrorCode errorCode) { FailedUrl = failedUrl; ErrorCode = errorCode; }
     }
 
-    public enum CefErrorCode { Failed = -2, Aborted = -3 }
+    public enum CefErrorCode { Aborted = -3 }
 }
 
 namespace CefSharp.Enums

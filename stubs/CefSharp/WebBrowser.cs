@@ -1,13 +1,9 @@
-// Stand-in for CefSharp's IWebBrowser and WebBrowserExtensions: binding is recorded; scripts and
-// DevTools need the engine and are not run.
+// Stand-in for CefSharp's IWebBrowser and WebBrowserExtensions: scripts, bindings and DevTools need
+// the engine; these do nothing.
 namespace CefSharp
 {
-    public interface IWebBrowser : System.IDisposable
+    public interface IWebBrowser
     {
-        void Load(string url);
-        bool IsBrowserInitialized { get; }
-        bool CanExecuteJavascriptInMainFrame { get; }
-        IJavascriptObjectRepository JavascriptObjectRepository { get; }
     }
 
     public static class WebBrowserExtensions
@@ -19,12 +15,10 @@ namespace CefSharp
 
         public static void RegisterAsyncJsObject(this IWebBrowser browser, string name, object objectToBind, BindingOptions options = null)
         {
-            browser.JavascriptObjectRepository.Register(name, objectToBind, true, options);
         }
 
         public static void RegisterJsObject(this IWebBrowser browser, string name, object objectToBind, BindingOptions options = null)
         {
-            browser.JavascriptObjectRepository.Register(name, objectToBind, false, options);
         }
 
         /// <summary>Opens the developer tools; there are none without an engine.</summary>
