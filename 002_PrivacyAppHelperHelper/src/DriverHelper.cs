@@ -239,11 +239,11 @@ namespace PrivacyAppHelper.Helper
                             Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(RegistryPath.FirefoxNativePathWow64 + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox), false);
                         }
 
-                        // Without the throwOnMissing flag these calls throw when a key is absent.
-                        // The shared catch then skips the remaining HKCU deletions.
-                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.GoogleChrome));
-                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.OperaNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Opera));
-                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox));
+                        // With throwOnMissing set to false an absent key is skipped, so the
+                        // remaining HKCU deletions still run.
+                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.ChromeNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.GoogleChrome), false);
+                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.OperaNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.Opera), false);
+                        Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(RegistryPath.FirefoxNativePath + PrivacyCore.PrivacyCore.Instance.GetNativeMessagingKey(Browsers.MozillaFirefox), false);
                     }
                 }
             }
@@ -306,18 +306,21 @@ namespace PrivacyAppHelper.Helper
             {
                 if (_is64)
                 {
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey(registryPath);
+                    RegistryKey key = Registry.LocalMachine.OpenSubKey(registryPath, true);
                     if (key == null)
                     {
                         key = Registry.LocalMachine.CreateSubKey(registryPath);
                     }
-                    // Sets the default value only when none exists, so an already registered
-                    // manifest path is never overwritten.
-                    if (key?.GetValue("") == null)
+                    using (key)
                     {
-                        key?.SetValue("", value);
+                        // Sets the default value only when none exists, so an already registered
+                        // manifest path is never overwritten.
+                        if (key?.GetValue("") == null)
+                        {
+                            key?.SetValue("", value);
+                        }
+                        key.Close();
                     }
-                    key.Close();
                 }
                 else
                 {

@@ -89,8 +89,7 @@ namespace PrivacyAppHelper.Helper
                 int maxDomain = 100;
                 if (CredUnPackAuthenticationBuffer(0, authBuffer, authBufferSize, userName, ref maxUserName, domain, ref maxDomain, password, ref maxPassword))
                 {
-                    // The buffer is freed only after a successful unpack, just before the values
-                    // are copied into Generic.
+                    // The buffer is freed just before the values are copied into Generic.
                     CoTaskMemFree(authBuffer);
                     // The plain password is kept in a static string on Generic for later use by
                     // other code.
@@ -99,6 +98,8 @@ namespace PrivacyAppHelper.Helper
                     Generic.Domain = domain.ToString();
                     return true;
                 }
+                // A failed unpack leads to a fresh prompt, which returns a new buffer.
+                CoTaskMemFree(authBuffer);
             }
             return false;
         }

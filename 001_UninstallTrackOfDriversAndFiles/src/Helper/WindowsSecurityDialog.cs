@@ -184,6 +184,8 @@ namespace UninstallTrackOfDriversAndFiles.Helper
 
                         return true;
                     }
+                    // A failed unpack leads to a fresh prompt, which returns a new buffer.
+                    CoTaskMemFree(outCredBuffer);
                 }
                 else
                 {
