@@ -171,11 +171,11 @@ namespace PrivacySDK.Helper
                     {
                         // To turn the entry off it is set to a single space rather than deleted,
                         // so the value name stays in the key.
-                        rkApp.SetValue("MIDALINAntiTrack", isTrue ? PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\MIDALINAntiTrackStart.lnk\"" : " ");
+                        rkApp.SetValue("MIDALINAntiTrack", isTrue ? "\"" + PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\MIDALINAntiTrackStart.lnk\"" : " ");
                     }
                     else if (PrivacyCore.PrivacyCore.Instance.Product == PrivacyCore.Models.Enum.Products.VelrarenAntiTrack)
                     {
-                        rkApp.SetValue("VelrarenAntiTrackPremium", isTrue ? PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\VelrarenAntiTrackPremiumStart.lnk\"" : " ");
+                        rkApp.SetValue("VelrarenAntiTrackPremium", isTrue ? "\"" + PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\VelrarenAntiTrackPremiumStart.lnk\"" : " ");
                     }
                 }
                 else
