@@ -108,10 +108,12 @@ namespace Upd
         public const Int32 DO_SET_CAPTION_PREFIX = 4;
 
         /// <summary>
-        /// Static so the delegate passed to native code stays reachable after the constructing
-        /// object is gone. If it were collected, a native callback would call into freed memory.
+        /// One per instance, so a later instance does not replace the delegate an earlier one
+        /// passed to native code, and each callback reaches the instance that registered it. It
+        /// stays reachable as long as its instance does (LicenseHelper.Uc holds the app's); if it
+        /// were collected, a native callback would call into freed memory.
         /// </summary>
-        private static cbResultProcUpd fnCallBackUpd = null;
+        private cbResultProcUpd fnCallBackUpd = null;
 
         /// <summary>
         /// Static event shared by every UpdateCheck instance. Handlers added through one instance
@@ -327,7 +329,7 @@ namespace Upd
                 // 防止記憶體因呼叫Native code而被設定回收
                 GC.KeepAlive(fnCallBackUpd);
                 // GC.KeepAlive only keeps an object alive up to this point. Lifetime across native
-                // calls comes from fnCallBackUpd being a static field.
+                // calls comes from this instance holding fnCallBackUpd.
                 GC.KeepAlive(this);
             }
             catch (Exception e)
