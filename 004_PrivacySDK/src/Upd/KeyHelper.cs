@@ -1044,13 +1044,13 @@ namespace Upd
         // 轉換C Style字串
         private String CStrToStr(Byte[] CStr)
         {
-            // Decodes bytes up to the first zero, or the whole array when there is none. Non-ASCII
-            // bytes become '?'.
+            // Decodes bytes up to the first zero, or the whole array when there is none, in the
+            // system ANSI code page the native side writes.
             try
             {
                 Int32 i;
 
-                ASCIIEncoding ascii = new ASCIIEncoding();
+                Encoding ansi = Encoding.Default;
 
                 for (i = 0; i < CStr.Length; i++)
                 {
@@ -1058,7 +1058,7 @@ namespace Upd
                         break;
                 }
 
-                return ascii.GetString(CStr, 0, i);
+                return ansi.GetString(CStr, 0, i);
             }
             catch (Exception e)
             {
@@ -1075,9 +1075,9 @@ namespace Upd
             // the array or an empty string is returned.
             try
             {
-                ASCIIEncoding ascii = new ASCIIEncoding();
+                Encoding ansi = Encoding.Default;
 
-                return ascii.GetString(CStr, 0, nCount);
+                return ansi.GetString(CStr, 0, nCount);
             }
             catch (Exception e)
             {
@@ -1088,15 +1088,16 @@ namespace Upd
         }
 
         /// <summary>
-        /// Encodes as ASCII with no terminating zero, so callers must add one for native use.
+        /// Encodes in the system ANSI code page with no terminating zero, so callers must add one
+        /// for native use.
         /// </summary>
         private Byte[] StrToCStr(String str)
         {
             try
             {
-                ASCIIEncoding ascii = new ASCIIEncoding();
+                Encoding ansi = Encoding.Default;
 
-                return ascii.GetBytes(str);
+                return ansi.GetBytes(str);
             }
             catch (Exception e)
             {
