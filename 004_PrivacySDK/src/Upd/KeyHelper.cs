@@ -682,14 +682,15 @@ namespace Upd
         {
             try
             {
-                // Only the first handler is recorded. Later calls remove that first handler again,
-                // so repeated calls can leave several handlers subscribed.
+                // The handler of the previous call is removed and this one recorded, so only the
+                // latest handler stays subscribed.
                 if (LastResultProcUpd == null)
                     LastResultProcUpd = Event;
                 else
                     OnResultUpd -= LastResultProcUpd;
 
                 OnResultUpd += Event;
+                LastResultProcUpd = Event;
                 // This does not extend lifetime past this line. The static event field is what
                 // keeps the handlers reachable.
                 GC.KeepAlive(OnResultUpd);
