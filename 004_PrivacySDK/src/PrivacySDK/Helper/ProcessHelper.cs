@@ -62,7 +62,8 @@ namespace PrivacySDK.Helper
                     };
                     // The id is stored in a static, so every instance shares it and a later call
                     // can detect a process it did not start.
-                    FilterProcessID = Process.Start(startInfo).Id;
+                    using (Process filter = Process.Start(startInfo))
+                        FilterProcessID = filter.Id;
                     // Gives the filter half a second to start before callers act on the true
                     // result.
                     Thread.Sleep(500);
@@ -95,7 +96,8 @@ namespace PrivacySDK.Helper
                             Arguments = "--pn=" + PrivacyCore.PrivacyCore.Instance.Product.String() + " --test=false",
                             FileName = processPath
                         };
-                        FilterProcessID = Process.Start(startInfo).Id;
+                        using (Process filter = Process.Start(startInfo))
+                            FilterProcessID = filter.Id;
                         Thread.Sleep(500);
                     }
                 }
@@ -126,10 +128,10 @@ namespace PrivacySDK.Helper
                 }
 
                 // Opens or creates the named event the filter waits on; setting it asks the filter
-                // to close itself. With manual reset the event stays signalled, and the handle is
-                // not disposed here.
-                var yourEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PrivacyCore.PrivacyCore.Instance.GetEventWaitForNFClose());
-                yourEvent.Set();
+                // to close itself. With manual reset the event stays signalled while a handle to it
+                // is open; this one is closed once set.
+                using (var yourEvent = new EventWaitHandle(false, EventResetMode.ManualReset, PrivacyCore.PrivacyCore.Instance.GetEventWaitForNFClose()))
+                    yourEvent.Set();
             }
             catch (Exception ex)
             {
@@ -177,6 +179,7 @@ namespace PrivacySDK.Helper
                     {
                         rkApp.SetValue("VelrarenAntiTrackPremium", isTrue ? "\"" + PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation").String().Trim('"') + "\\VelrarenAntiTrackPremiumStart.lnk\"" : " ");
                     }
+                    rkApp.Close();
                 }
                 else
                 {
@@ -218,6 +221,7 @@ namespace PrivacySDK.Helper
                         // may be cut off.
                         Thread.Sleep(500);
                         process.Kill();
+                        process.Close();
                     }
                 }
             }
