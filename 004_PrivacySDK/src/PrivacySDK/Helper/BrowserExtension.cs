@@ -1725,16 +1725,19 @@ namespace PrivacySDK.Helper
                     if (currentUserSubKey == null)
                     {
                         currentUserSubKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\5.0\User Agent\Post Platform");
-                        // CreateSubKey already returns a writable key; the reopen just gives the
-                        // same key again.
+                        // CreateSubKey already returns a writable key; it is closed and the key
+                        // opened again for the writes below.
+                        currentUserSubKey.Close();
                         currentUserSubKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\5.0\User Agent\Post Platform", true);
                     }
-                    foreach (var valueName in currentUserSubKey.GetValueNames())
+                    using (currentUserSubKey)
                     {
-                        currentUserSubKey.DeleteValue(valueName);
+                        foreach (var valueName in currentUserSubKey.GetValueNames())
+                        {
+                            currentUserSubKey.DeleteValue(valueName);
+                        }
+                        currentUserSubKey.SetValue(UserAgent, "IEAK");
                     }
-                    currentUserSubKey.SetValue(UserAgent, "IEAK");
-                    currentUserSubKey.Close();
                 }
             }
             catch (Exception e)
@@ -1760,14 +1763,17 @@ namespace PrivacySDK.Helper
                 if (currentUserSubKey == null)
                 {
                     currentUserSubKey = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\5.0\User Agent\Post Platform");
+                    currentUserSubKey.Close();
                     currentUserSubKey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\5.0\User Agent\Post Platform", true);
                 }
 
-                foreach (var valueName in currentUserSubKey.GetValueNames())
+                using (currentUserSubKey)
                 {
-                    currentUserSubKey.DeleteValue(valueName);
+                    foreach (var valueName in currentUserSubKey.GetValueNames())
+                    {
+                        currentUserSubKey.DeleteValue(valueName);
+                    }
                 }
-                currentUserSubKey.Close();
 
                 return true;
             }
