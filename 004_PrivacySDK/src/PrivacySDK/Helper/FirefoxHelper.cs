@@ -219,6 +219,10 @@ namespace PrivacySDK.Helper
                             }
                             k++;
                         }
+                        // With no Install default and no Profile marked default, the first
+                        // profile path collected is used.
+                        if (string.IsNullOrEmpty(defaultProfile))
+                            defaultProfile = profiles.FirstOrDefault(p => !string.IsNullOrEmpty(p)) ?? string.Empty;
                     }
                     else
                     {
