@@ -1454,8 +1454,8 @@ namespace PrivacySDK.Helper
                                     // wait keeps the file deletions that follow from overlapping
                                     // with it.
                                     ProcessStartInfo startInfo = new ProcessStartInfo("rundll32.exe", "InetCpl.cpl,ClearMyTracksByProcess –s –v –qn");
-                                    Process p = Process.Start(startInfo);
-                                    p.WaitForExit();
+                                    using (Process p = Process.Start(startInfo))
+                                        p.WaitForExit();
                                     varDir = $@"{varAppData}\Microsoft\WebsiteCache";
                                     DeleteFolderAndFile(varDir, true);
                                     varDir = $@"{varAppData}\Microsoft\Windows\History\history.ie5";
@@ -1487,8 +1487,8 @@ namespace PrivacySDK.Helper
                                 varDir = $@"{Directory.GetParent(varAppData).FullName}\Roaming\Microsoft\Windows\Cookies";
                                 DeleteFolderAndFile(varDir, true);
                                 ProcessStartInfo startInfo1 = new ProcessStartInfo("rundll32.exe", "InetCpl.cpl,ClearMyTracksByProcess –s –v –qn");
-                                Process p1 = Process.Start(startInfo1);
-                                p1.WaitForExit();
+                                using (Process p1 = Process.Start(startInfo1))
+                                    p1.WaitForExit();
                                 PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.UpdateValueByKey("CookiesLastCleared", Convert.ToString(Extension.LocalToEpochNoNull(DateTime.Now)));
                                 break;
                             case BrowserAttribute.MicrosoftSilverlight:
@@ -1501,8 +1501,8 @@ namespace PrivacySDK.Helper
                                 varDir = $@"{Directory.GetParent(varAppData).FullName}\Roaming\Microsoft\Recent";
                                 DeleteFolderAndFile(varDir, true);
                                 ProcessStartInfo startInfo2 = new ProcessStartInfo("rundll32.exe", "InetCpl.cpl,ClearMyTracksByProcess –s –v –qn");
-                                Process p2 = Process.Start(startInfo2);
-                                p2.WaitForExit();
+                                using (Process p2 = Process.Start(startInfo2))
+                                    p2.WaitForExit();
                                 break;
 
                         }
@@ -1582,8 +1582,8 @@ namespace PrivacySDK.Helper
                                 {
                                     DeleteFolderAndFile(Environment.GetFolderPath(Environment.SpecialFolder.History), true);
                                     ProcessStartInfo startInfo = new ProcessStartInfo("rundll32.exe", "InetCpl.cpl,ClearMyTracksByProcess –s –v –qn");
-                                    Process p = Process.Start(startInfo);
-                                    p.WaitForExit();
+                                    using (Process p = Process.Start(startInfo))
+                                        p.WaitForExit();
                                     varDir = $@"{varAppData}\Microsoft\Windows\History\history.ie5";
                                     DeleteFolderAndFile(varDir, true);
                                     varDir = $@"{varbaseDir}\AppData\User\Default\Indexed DB\";
@@ -1653,8 +1653,8 @@ namespace PrivacySDK.Helper
                                 varDir = $@"{Directory.GetParent(varAppData).FullName}\Roaming\Microsoft\Recent";
                                 DeleteFolderAndFile(varDir, true);
                                 ProcessStartInfo startInfo2 = new ProcessStartInfo("rundll32.exe", "InetCpl.cpl,ClearMyTracksByProcess –s –v –qn");
-                                Process p2 = Process.Start(startInfo2);
-                                p2.WaitForExit();
+                                using (Process p2 = Process.Start(startInfo2))
+                                    p2.WaitForExit();
                                 break;
 
                         }
