@@ -1644,7 +1644,7 @@ namespace PrivacySDK.Helper
                                 PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.UpdateValueByKey("CookiesLastCleared", Convert.ToString(Extension.LocalToEpochNoNull(DateTime.Now)));
                                 break;
                             case BrowserAttribute.MicrosoftSilverlight:
-                                string path = $@"{varAppData}\LocalLow\Microsoft\Silverlight\is";
+                                string path = $@"{Directory.GetParent(varAppData).FullName}\LocalLow\Microsoft\Silverlight\is";
                                 DeleteFolderAndFile(path, true);
                                 break;
                             case BrowserAttribute.TemporaryInternetFiles:
