@@ -108,10 +108,12 @@ namespace Upd
         public const Int32 DO_SET_CAPTION_PREFIX = 4;
 
         /// <summary>
-        /// Static so the delegate passed to native code stays reachable after the constructing
-        /// object is gone. If it were collected, a native callback would call into freed memory.
+        /// One per instance, so a later instance does not replace the delegate an earlier one
+        /// passed to native code, and each callback reaches the instance that registered it. It
+        /// stays reachable as long as its instance does (LicenseHelper.Uc holds the app's); if it
+        /// were collected, a native callback would call into freed memory.
         /// </summary>
-        private static cbResultProcUpd fnCallBackUpd = null;
+        private cbResultProcUpd fnCallBackUpd = null;
 
         /// <summary>
         /// Static event shared by every UpdateCheck instance. Handlers added through one instance
@@ -327,7 +329,7 @@ namespace Upd
                 // 防止記憶體因呼叫Native code而被設定回收
                 GC.KeepAlive(fnCallBackUpd);
                 // GC.KeepAlive only keeps an object alive up to this point. Lifetime across native
-                // calls comes from fnCallBackUpd being a static field.
+                // calls comes from this instance holding fnCallBackUpd.
                 GC.KeepAlive(this);
             }
             catch (Exception e)
@@ -680,14 +682,15 @@ namespace Upd
         {
             try
             {
-                // Only the first handler is recorded. Later calls remove that first handler again,
-                // so repeated calls can leave several handlers subscribed.
+                // The handler of the previous call is removed and this one recorded, so only the
+                // latest handler stays subscribed.
                 if (LastResultProcUpd == null)
                     LastResultProcUpd = Event;
                 else
                     OnResultUpd -= LastResultProcUpd;
 
                 OnResultUpd += Event;
+                LastResultProcUpd = Event;
                 // This does not extend lifetime past this line. The static event field is what
                 // keeps the handlers reachable.
                 GC.KeepAlive(OnResultUpd);
@@ -1042,13 +1045,13 @@ namespace Upd
         // 轉換C Style字串
         private String CStrToStr(Byte[] CStr)
         {
-            // Decodes bytes up to the first zero, or the whole array when there is none. Non-ASCII
-            // bytes become '?'.
+            // Decodes bytes up to the first zero, or the whole array when there is none, in the
+            // system ANSI code page the native side writes.
             try
             {
                 Int32 i;
 
-                ASCIIEncoding ascii = new ASCIIEncoding();
+                Encoding ansi = Encoding.Default;
 
                 for (i = 0; i < CStr.Length; i++)
                 {
@@ -1056,7 +1059,7 @@ namespace Upd
                         break;
                 }
 
-                return ascii.GetString(CStr, 0, i);
+                return ansi.GetString(CStr, 0, i);
             }
             catch (Exception e)
             {
@@ -1073,9 +1076,9 @@ namespace Upd
             // the array or an empty string is returned.
             try
             {
-                ASCIIEncoding ascii = new ASCIIEncoding();
+                Encoding ansi = Encoding.Default;
 
-                return ascii.GetString(CStr, 0, nCount);
+                return ansi.GetString(CStr, 0, nCount);
             }
             catch (Exception e)
             {
@@ -1086,15 +1089,16 @@ namespace Upd
         }
 
         /// <summary>
-        /// Encodes as ASCII with no terminating zero, so callers must add one for native use.
+        /// Encodes in the system ANSI code page with no terminating zero, so callers must add one
+        /// for native use.
         /// </summary>
         private Byte[] StrToCStr(String str)
         {
             try
             {
-                ASCIIEncoding ascii = new ASCIIEncoding();
+                Encoding ansi = Encoding.Default;
 
-                return ascii.GetBytes(str);
+                return ansi.GetBytes(str);
             }
             catch (Exception e)
             {
