@@ -350,8 +350,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                         PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(ConfigKey.TrackignDetailsAutomatic);
                         break;
                     case "GoogleChrome":
-                        // The setting is written before the browser call, so it stays true even
-                        // when enabling fails and the method returns early below.
+                        // The setting is written before the browser call; a failed enable below
+                        // sets it back to false before returning.
                         PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey(ConfigKey.GlobalFGChangesCH, $"{enable}");
                         // With the timer flag the calling thread blocks for five seconds before
                         // touching the browser. The call runs synchronously inside asyncCall, so
@@ -366,6 +366,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                         // score refresh.
                         if (enable && !result_ch)
                         {
+                            PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey(ConfigKey.GlobalFGChangesCH, "false");
                             return JsonConvert.SerializeObject(new { status = false });
                         }
                         PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(ConfigKey.TrackignDetailsChrome);
@@ -409,6 +410,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                         bool result_op = enable ? SDK.Instance.BrowserExtensionHelper.ObfuscateOperaFingerprint("") : SDK.Instance.BrowserExtensionHelper.OperaRestoreToDefault();
                         if (enable && !result_op)
                         {
+                            PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey(ConfigKey.GlobalFGChangesOPERA, "false");
                             return JsonConvert.SerializeObject(new { status = false });
                         }
                         PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(ConfigKey.TrackignDetailsOpera);
