@@ -54,8 +54,9 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                         this.mainApp.dtProtectionTimer.Stop();
                         randomProtectionMinutes = PrivacyCore.PrivacyCore.Instance.CommonHelper.GetProtectionRandomMinutes();
                         this.mainApp.dtProtectionTimer.Interval = TimeSpan.FromMinutes(randomProtectionMinutes);
-                        // The handler is added again on every pass through this block, and it is
-                        // never removed here.
+                        // The handler is removed before it is added, so each pass leaves it
+                        // subscribed once.
+                        this.mainApp.dtProtectionTimer.Tick -= this.mainApp.DtProtectionTimer_Tick;
                         this.mainApp.dtProtectionTimer.Tick += this.mainApp.DtProtectionTimer_Tick;
                         this.mainApp.dtProtectionTimer.Start();
                     }
@@ -117,8 +118,9 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
             catch (Exception ex)
             {
                 PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Error(ex);
+                resultsData = JsonConvert.SerializeObject(new { status = false });
             }
-            // The result is an empty string if any count or score throws.
+            // The result is {"status":false} if any count or score throws.
             return resultsData;
         }
 
