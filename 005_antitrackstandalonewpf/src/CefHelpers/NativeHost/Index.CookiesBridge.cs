@@ -13,9 +13,9 @@ using PrivacySDK.Models.Enum;
 
 namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
     /// <summary>
-    /// Bridge object called from the embedded page. It keeps state between calls: processName and
-    /// listProcessName are filled by the running-browser checks and read later by the clear
-    /// operations, so the page's call order matters.
+    /// Bridge object called from the embedded page. It keeps state between calls: listProcessName
+    /// is filled by the running-browser check for "all" and read later by the clear-all, so the
+    /// page's call order matters.
     /// </summary>
     public class CookiesNativeHost {
         private AppNativeHost appNativeHost;
@@ -68,9 +68,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                         break;
                     case "browserRunning":
                         if (pBrowser != "all") {
-                            // The returned name is kept in processName. ClearSelectedContents
-                            // closes whatever process is stored there, so this check should come
-                            // before a single-browser clear.
+                            // The returned name is kept in processName. A single-browser clear
+                            // looks it up again for the browser it clears.
                             processName = AppHelper.AppHelper.IsBrowserRunning(pBrowser);
                             response = await callback.ExecuteAsync(new List<string> { processName });
                             break;
@@ -85,8 +84,12 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                         // here. If the string is null, settings is null and the next line throws
                         // into the outer catch.
                         var settings = JsonConvert.DeserializeObject<CookieClearingSettings>(args.FirstOrDefault(f => f.Key == "settings").Value.String());
-                        if (pBrowser != "all")
+                        if (pBrowser != "all") {
+                            // The process to close is looked up for this browser, not kept from
+                            // an earlier check of another one.
+                            processName = AppHelper.AppHelper.IsBrowserRunning(pBrowser);
                             response = await callback.ExecuteAsync(new List<string> { JsonConvert.SerializeObject(ClearSelectedContents(pBrowser, settings.IsSaveMySetting, settings)) });
+                        }
                         else
                             response = await callback.ExecuteAsync(new List<string> { JsonConvert.SerializeObject(ClearAllBrowsersContents(settings.IsSaveMySetting, settings)) });
                         break;
@@ -370,8 +373,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 }
                 PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Info($"Browser enum conversion - {mBrowser}");
                 // The browser is closed before clearing, while its data files may still be open.
-                // The process closed is the one from the last running check, not necessarily the
-                // process of the browser named here.
+                // The process closed is the one stored in processName: looked up for this browser
+                // by a single clear, or taken from the snapshot by a clear-all.
                 AppHelper.AppHelper.CloseRunningBrowser(processName);
                 PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Info($"Browser closed {processName}");
                 var cookieData = GetBrowserFingerprintingClearHistoryAttribute(settings);
@@ -492,7 +495,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost {
                 configs?.TryGetValue(db, out existingSettings);
                 // An empty or missing stored value deserializes to null. That null is only used
                 // inside the guarded branch below.
-                var existingSettingsObject = JsonConvert.DeserializeObject<CookieClearingSettings>(existingSettings);
+                var existingSettingsObject = JsonConvert.DeserializeObject<CookieClearingSettings>(existingSettings ?? string.Empty);
                 if (mySettings != null) {
                     settings = mySettings;
                 }
