@@ -29,8 +29,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
         public int initialDataCount = 30;
         public int nextDataCount = 10;
         /// <summary>
-        /// selectedRange and selectedType are set only by "trackingActivityData". "load" echoes
-        /// them back, and clearing tracking history reuses them to rebuild the list.
+        /// selectedRange and selectedType are set by "load" and "trackingActivityData". "load"
+        /// echoes them back, and clearing tracking history reuses them to rebuild the list.
         /// </summary>
         public int selectedRange = 0;
         public int selectedType = 0;
@@ -70,11 +70,12 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 switch (operation)
                 {
                     case "load":
-                        // "load" reads range and type for this call only. It does not overwrite
-                        // selectedRange or selectedType, so the echoed tracker and personalInfo
-                        // values can differ from the filter just used.
+                        // "load" stores its range and type, so the echoed tracker and personalInfo
+                        // values and later clears use the filter just applied.
                         int loadRange = args.FirstOrDefault(f => f.Key == "range").Value.ToInt();
                         int loadType = args.FirstOrDefault(f => f.Key == "type").Value.ToInt();
+                        selectedRange = loadRange;
+                        selectedType = loadType;
 
                         List<PrivacyCore.Models.Helpers.Trackings> trackerData = UpdateTrackingTabDetails(0, initialDataCount, loadRange, loadType);
                         var topSites = GetTopTrackingWebsites(7);
@@ -118,10 +119,10 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                     case "fingerprintChangesData":
                         
                         // A scroll request takes a page of 10 from the client's skip. A non-scroll
-                        // request keeps the stored fingerprintSkip from the last scroll, so it
-                        // does not always restart at 0.
+                        // request reloads the first page from 0.
                         var scroll = Convert.ToBoolean(args.FirstOrDefault(f => f.Key == "scroll").Value);
                         int count = initialDataCount;
+                        fingerprintSkip = 0;
                         if (scroll)
                         {
                             fingerprintSkip = Convert.ToInt32(args.FirstOrDefault(f => f.Key == "skip").Value);
