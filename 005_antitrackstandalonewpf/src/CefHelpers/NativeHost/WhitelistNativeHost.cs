@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace antitrack_standalone_wpf.CefHelpers.NativeHost
@@ -99,10 +100,10 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                     // An unparsable or missing install date leaves 0, so the stamp becomes "0".
                     Double.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.InstallDate), out double installDate);
                     string update = $"{line}|{Convert.ToInt32(installDate).String()}";
-                    // Replace hits every occurrence of the text, so a domain that is a substring
-                    // of another line also stamps that line; the file is rewritten after each
-                    // line.
-                    text = text?.Replace(line, update.Trim());
+                    // Only whole lines equal to the domain are stamped, so a domain that is a
+                    // substring of another line leaves that line alone; the file is rewritten
+                    // after each line.
+                    text = Regex.Replace(text, "(?m)^" + Regex.Escape(line) + "(?=\r?$)", m => update.Trim());
                     File.WriteAllText(filePath, text);
                 }
 
