@@ -1336,10 +1336,10 @@ namespace antitrack_standalone_wpf
             var setupFolder = string.Empty;
             try
             {
-                var regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPath, true);
+                var regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPath, false);
                 if (regKey == null)
                 {
-                    regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPathWow64, true);
+                    regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPathWow64, false);
                     if (regKey == null)
                     {
                         return string.Empty;
