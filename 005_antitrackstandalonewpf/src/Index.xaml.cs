@@ -2243,7 +2243,7 @@ namespace antitrack_standalone_wpf
             {
                 CustDispatcher.Invoke(new Action(() =>
                 {
-                    System.Windows.Application.Current.Resources.MergedDictionaries?.Clear();
+                    this.Resources.MergedDictionaries?.Clear();
                     SetLanguageDictionary(langCode);
                     SetXAMLLocalizationsOnLanguageChange();
                 }));
