@@ -463,6 +463,7 @@ namespace antitrack_standalone_wpf
                     if (License != License.Premium)
                     {
                         Task.Factory.StartNew(new Action(EventListnerForMIDALINActivation));
+                        evGlobalActiveKeychanged.Dispose();
                     }
                 }
             }
@@ -1019,6 +1020,7 @@ namespace antitrack_standalone_wpf
                         }));
                     }
                     Task.Factory.StartNew(new Action(ShowWindowToForegroundEventWait));
+                    evGlobalSetForeground.Dispose();
                 }
             }
             catch (Exception ex)
@@ -1048,6 +1050,7 @@ namespace antitrack_standalone_wpf
                         }));
                     }
                     Task.Factory.StartNew(new Action(MIDALINDataListener));
+                    evGlobalATAVGData.Dispose();
                 }
             }
             catch (Exception ex)
