@@ -345,13 +345,13 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                                 });
 
                                 string javascriptEmitable = "app.avEvents.emitEvent(" + JsonConvert.SerializeObject(tAssEvtName) + ",'" + jsonSerializedEmitableValue + "');";
-                                ipmNotificationHeader.Browser.ExecuteScriptAsync(javascriptEmitable);
+                                ipmNotificationHeader?.Browser?.ExecuteScriptAsync(javascriptEmitable);
                                 #endregion
                             }
 
                             PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Info(new Exception(ipmCallback.description), "IPMNotification - asyncCall");
 
-                            return;
+                            break;
                     }
 
 
