@@ -35,8 +35,9 @@ namespace antitrack_standalone_wpf.CefHelpers
                                                                     Region.Y,
                                                                     Region.Width,
                                                                     Region.Height);
+                                // A first region that is not draggable starts an empty region.
                                 if (WindowRegions == null)
-                                    WindowRegions = new Region(RegionRectangle);
+                                    WindowRegions = new Region(Region.Draggable == true ? RegionRectangle : Rectangle.Empty);
                                 else
                                 {
                                     if (Region.Draggable == true)
