@@ -37,7 +37,7 @@ namespace antitrack_standalone_wpf.AppHelper
             {
                 PrivacyCore.PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
             }
-            return 0;
+            return null;
         }
 
         public static string UpdateClearTracksData(string browser, CookieClearingSettings mySettings = null)
