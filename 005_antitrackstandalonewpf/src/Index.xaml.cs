@@ -463,6 +463,7 @@ namespace antitrack_standalone_wpf
                     if (License != License.Premium)
                     {
                         Task.Factory.StartNew(new Action(EventListnerForMIDALINActivation));
+                        evGlobalActiveKeychanged.Dispose();
                     }
                 }
             }
@@ -1019,6 +1020,7 @@ namespace antitrack_standalone_wpf
                         }));
                     }
                     Task.Factory.StartNew(new Action(ShowWindowToForegroundEventWait));
+                    evGlobalSetForeground.Dispose();
                 }
             }
             catch (Exception ex)
@@ -1048,6 +1050,7 @@ namespace antitrack_standalone_wpf
                         }));
                     }
                     Task.Factory.StartNew(new Action(MIDALINDataListener));
+                    evGlobalATAVGData.Dispose();
                 }
             }
             catch (Exception ex)
@@ -1336,10 +1339,10 @@ namespace antitrack_standalone_wpf
             var setupFolder = string.Empty;
             try
             {
-                var regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPath, true);
+                var regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPath, false);
                 if (regKey == null)
                 {
-                    regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPathWow64, true);
+                    regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RegistryPath.MIDALINPathWow64, false);
                     if (regKey == null)
                     {
                         return string.Empty;
@@ -2243,7 +2246,7 @@ namespace antitrack_standalone_wpf
             {
                 CustDispatcher.Invoke(new Action(() =>
                 {
-                    System.Windows.Application.Current.Resources.MergedDictionaries?.Clear();
+                    this.Resources.MergedDictionaries?.Clear();
                     SetLanguageDictionary(langCode);
                     SetXAMLLocalizationsOnLanguageChange();
                 }));
