@@ -107,6 +107,14 @@ namespace PrivacyCore.Tests
         }
 
         [Fact]
+        public void AlterTableColumnReportsTheChangedColumn()
+        {
+            Sql("DELETE FROM UA_Intercept");
+            Assert.True(Core.CommonDbHelper.AlterTableColumn("UA_Intercept", "UAToken", "nvarchar", "NVARCHAR(128)"));
+            Assert.Equal("NVARCHAR(128)", Sql("SELECT type FROM pragma_table_info('UA_Intercept') WHERE name = 'UAToken'"));
+        }
+
+        [Fact]
         public void ClearOldRecordsKeepsTheAllowedMonths()
         {
             Sql("DELETE FROM EllaLioEntries");

@@ -67,7 +67,10 @@ namespace PrivacyCore.DBHelper
                             dbcmd.CommandText =
                            "ALTER TABLE " + QuoteName(table) + " ALTER COLUMN " +
                            QuoteName(column) + " " + changedatatype + " NULL";
-                            success = dbcmd.ExecuteNonQuery();
+                            // A DDL statement reports no row count (-1 or 0), so its completing is
+                            // the success.
+                            dbcmd.ExecuteNonQuery();
+                            success = 1;
                         }
                     }
 
@@ -117,8 +120,8 @@ namespace PrivacyCore.DBHelper
         }
 
         /// <summary>
-        /// Deletes rows one by one while the reader is still open on the same command. Rows dated
-        /// on or after the cutoff's date are kept.
+        /// Deletes rows one by one, each with its own command, while the reader stays open on the
+        /// first. Rows dated on or after the cutoff's date are kept.
         /// </summary>
         public void DeleteRecords(DateTime backDt, string table, string column)
         {
@@ -136,9 +139,12 @@ namespace PrivacyCore.DBHelper
                         if (tempDate.Date < backDt.Date)
                         {
                             var id = Convert.ToInt32(reader["ID"]);
-                            dbcmd.CommandText = string.Format(@"DELETE {0} WHERE ID=@id", QuoteName(table)) + id;
-                            dbcmd?.Parameters?.AddWithValue("@id" + id, id);
-                            dbcmd.ExecuteNonQuery();
+                            using (SqlCeCommand delcmd = conn.CreateCommand())
+                            {
+                                delcmd.CommandText = string.Format(@"DELETE {0} WHERE ID=@id", QuoteName(table));
+                                delcmd.Parameters.AddWithValue("@id", id);
+                                delcmd.ExecuteNonQuery();
+                            }
                         }
                     }
                     dbcmd?.Parameters?.Clear();
