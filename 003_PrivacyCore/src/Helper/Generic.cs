@@ -592,10 +592,9 @@ namespace PrivacyCore.Helper
             {
                 int language = (int)0x409; //English - United states
 
-                // TryParse always writes its out argument, so the value assigned to language above
-                // is replaced by whatever the parse produces.
-                int.TryParse(Convert.ToString(PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("InstallerLanguage")), out language);
-                return language;
+                // TryParse always writes its out argument, so the default is kept only when the
+                // value is missing, empty or not a number.
+                return int.TryParse(Convert.ToString(PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("InstallerLanguage")), out int parsed) ? parsed : language;
             }
             catch (Exception ex)
             {
@@ -687,7 +686,7 @@ namespace PrivacyCore.Helper
                 {
                     return (int)Language.Korean;
                 }
-                else if (systemLanguage.Contains("no"))
+                else if (systemLanguage.Contains("no") || systemLanguage.Contains("nb"))
                 {
                     return (int)Language.Norwegian;
                 }
@@ -815,8 +814,8 @@ namespace PrivacyCore.Helper
 
         /// <summary>
         /// Tries the WOW6432Node uninstall key first and the native-view key only when that one is
-        /// absent. The caller owns the returned RegistryKey and must dispose it. The result is null
-        /// when neither key exists or on error.
+        /// absent, both read-only. The caller owns the returned RegistryKey and must dispose it. The
+        /// result is null when neither key exists or on error.
         /// </summary>
         public RegistryKey GetHKLMAppRegistryKey()
         {
@@ -826,9 +825,8 @@ namespace PrivacyCore.Helper
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(this.GetHKLMWow64Path(), false);
                 if (key == null)
                 {
-                    // The fallback key is opened writable, which needs write access to HKLM.
-                    // Without it, OpenSubKey throws and the method returns null.
-                    key = Registry.LocalMachine.OpenSubKey(this.GetHKLMPath(), true);
+                    // The fallback key is opened read-only too, so no write access to HKLM is needed.
+                    key = Registry.LocalMachine.OpenSubKey(this.GetHKLMPath(), false);
                 }
                 return key;
             }
@@ -1112,8 +1110,8 @@ namespace PrivacyCore.Helper
                     case Language.Korean:
                         return "ko";
                     case Language.Norwegian:
-                        // Norwegian maps to "nb" here, while CheckMachineLanguage detects it from
-                        // "no". The two methods are not inverses for this language.
+                        // Norwegian maps to "nb" here; CheckMachineLanguage detects it from "no"
+                        // or "nb".
                         return "nb";
                     case Language.Polish:
                         return "pl";
