@@ -76,11 +76,11 @@ namespace PrivacyCore.Helper
 
                             if (HKLM == null) //checking null object explicitely
                             {
-                                // Creates the key and then reopens it writable, so both fields end
-                                // up holding the result of OpenSubKey, not CreateSubKey.
-                                HKLM = Registry.LocalMachine.CreateSubKey(generic.GetHKLMWow64Path());
+                                // Creates the key, closes the created handle and then reopens it
+                                // writable, so both fields end up holding the result of OpenSubKey.
+                                Registry.LocalMachine.CreateSubKey(generic.GetHKLMWow64Path())?.Dispose();
                                 HKLM = Registry.LocalMachine.OpenSubKey(generic.GetHKLMWow64Path(), true);
-                                HKLMConfig = Registry.LocalMachine.CreateSubKey(generic.GetHKLMWow64Path() + @"\Config");
+                                Registry.LocalMachine.CreateSubKey(generic.GetHKLMWow64Path() + @"\Config")?.Dispose();
                                 HKLMConfig = Registry.LocalMachine.OpenSubKey(generic.GetHKLMWow64Path() + @"\Config", true);
                             }
                         }
@@ -120,9 +120,9 @@ namespace PrivacyCore.Helper
 
                             if (HKLM == null) //checking null object explicitely
                             {
-                                HKLM = Registry.LocalMachine.CreateSubKey(generic.GetHKLMPath());
+                                Registry.LocalMachine.CreateSubKey(generic.GetHKLMPath())?.Dispose();
                                 HKLM = Registry.LocalMachine.OpenSubKey(generic.GetHKLMPath(), true);
-                                HKLMConfig = Registry.LocalMachine.CreateSubKey(generic.GetHKLMPath() + @"\Config");
+                                Registry.LocalMachine.CreateSubKey(generic.GetHKLMPath() + @"\Config")?.Dispose();
                                 HKLMConfig = Registry.LocalMachine.OpenSubKey(generic.GetHKLMPath() + @"\Config", true);
                             }
                         }
