@@ -93,6 +93,7 @@ namespace PrivacyCore
             catch (Exception ex)
             {
                 Instance?.LogHelper?.Logger?.Error(ex);
+                IsProductInitialized = false;
             }
         }
 
