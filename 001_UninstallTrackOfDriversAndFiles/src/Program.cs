@@ -14,11 +14,11 @@ namespace UninstallTrackOfDriversAndFiles
             //Check for Administrator permission 
             if (!IsUserAdministrator())
             {
-                //Bool variable is decleared for the validation
+                //ValidateUser returns
                 // True => if specified credentials are correct
                 // False  => if Credentials are null or wrong
 
-              var bValidation=  new WindowsSecurityDialog()
+                new WindowsSecurityDialog()
                 {
                     CaptionText = "Enter your credentials",
                     MessageText = "These credentials will be used to Uninstall batch files"
