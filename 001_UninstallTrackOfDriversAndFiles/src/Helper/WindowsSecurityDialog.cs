@@ -116,7 +116,7 @@ namespace UninstallTrackOfDriversAndFiles.Helper
         /// </summary>
         [DllImport("credui.dll", CharSet = CharSet.Auto)]
         private static extern int CredUIPromptForWindowsCredentials(
-            ref CREDUI_INFO notUsedHere,
+            ref CREDUI_INFO uiInfo,
             int authError,
             ref uint authPackage,
             IntPtr InAuthBuffer,
