@@ -15,7 +15,7 @@ namespace PrivacyAppHelper.Helper
                 // The installer path is built from the raw --source argument with the "--source="
                 // prefix cut off; if no argument contains "--source", Find returns null and the
                 // Replace call throws, which the catch below only logs.
-                string ipsoDestinationPath = Program._param.Find(
+                string installerPath = Program._param.Find(
                                                 p => p.Trim().ToLower().Contains("--source")).Replace("--source=", "") + "\\AppInstaller_452.exe";
 
                 string source = Program._param.Find(p => p.Trim().ToLower().Contains("--source"));
@@ -28,7 +28,7 @@ namespace PrivacyAppHelper.Helper
                 string actionPath = "--pn=" + Program.Product + " " + "\"" + source + "\"" + " "
                                             + "\"" + destination + "\"" + " " + language;
 
-                PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(ipsoDestinationPath, string.Empty, string.Empty, actionPath);
+                PrivacyCore.PrivacyCore.Instance?.CommonHelper?.RunFile(installerPath, string.Empty, string.Empty, actionPath);
             }
             catch (Exception ex)
             {
