@@ -23,7 +23,7 @@ namespace PrivacyAppHelper.Helper
         private string batchDriverName = string.Empty;
         private string filePath = string.Empty;
         private string argument = string.Empty;
-        private string filePathExists = string.Empty;
+        private string requiredFilePath = string.Empty;
 
         #endregion
         
@@ -98,24 +98,24 @@ namespace PrivacyAppHelper.Helper
                 {
                     // An install runs the executable through "cmd.exe /c" with the quoted path,
                     // while an uninstall starts the executable directly with no arguments. Either
-                    // way filePathExists holds the file that must exist.
+                    // way requiredFilePath holds the file that must exist.
                     if (Program.Operation == "installdriver")
                     {
-                        filePathExists = GetBatchFilePath_ToInstallDriver(batchDriverName);
-                        argument = "/c \"" + filePathExists + "\"";
+                        requiredFilePath = GetBatchFilePath_ToInstallDriver(batchDriverName);
+                        argument = "/c \"" + requiredFilePath + "\"";
                         filePath = "cmd.exe";
                     }
                     else
                     {
                         filePath = this.GetBatchFilePath_ToUninstallDriver(batchDriverName);
-                        filePathExists = filePath;
+                        requiredFilePath = filePath;
                         argument = string.Empty;
                     }
                 }
 
-                // If the name was empty, filePathExists keeps its value from the previous call, or
+                // If the name was empty, requiredFilePath keeps its value from the previous call, or
                 // stays empty, so this existence check decides whether anything runs.
-                if (!File.Exists(filePathExists))
+                if (!File.Exists(requiredFilePath))
                 {
                     return;
                 }
@@ -297,14 +297,13 @@ namespace PrivacyAppHelper.Helper
         }
 
         /// <summary>
-        /// The flag is inverted relative to its name. True uses the process's default registry
-        /// view, and false forces the 64-bit view.
+        /// True uses the process's default registry view, and false forces the 64-bit view.
         /// </summary>
-        private void UpdateNativeMessagingRegistry(string registryPath, string value, bool _is64 = true)
+        private void UpdateNativeMessagingRegistry(string registryPath, string value, bool useDefaultView = true)
         {
             try
             {
-                if (_is64)
+                if (useDefaultView)
                 {
                     RegistryKey key = Registry.LocalMachine.OpenSubKey(registryPath, true);
                     if (key == null)
