@@ -590,7 +590,7 @@ namespace PrivacyCore.Helper
         {
             try
             {
-                int language = (int)0x409; //English - United states
+                int language = (int)Language.English; //English - United states
 
                 // TryParse always writes its out argument, so the default is kept only when the
                 // value is missing, empty or not a number.
@@ -599,7 +599,7 @@ namespace PrivacyCore.Helper
             catch (Exception ex)
             {
                 PrivacyCore.Instance?.LogHelper?.Logger?.Error(ex);
-                return (int)0x409;
+                return (int)Language.English;
             }
         }
 
