@@ -275,7 +275,7 @@ namespace PrivacyCore.Helper
             try
             {
                 // Passed as the window handle; with WTD_UI_NONE no dialog is shown.
-                var result1 = IntPtr.Zero;
+                var hWnd = IntPtr.Zero;
                 var actionGUID = new Guid("{00AAC56B-CD44-11d0-8CC2-00C04FC295EE}");
                 var actionGUIDArray = actionGUID.ToByteArray();
                 var SrcFilePtr = Marshal.StringToHGlobalAuto(filePath);
@@ -352,7 +352,7 @@ namespace PrivacyCore.Helper
                                 {
                                     Marshal.StructureToPtr(trustData, trustDataPtr, false);
 
-                                    var status = WinVerifyTrust(result1, WVTActionvGUIDPtr, trustDataPtr);
+                                    var status = WinVerifyTrust(hWnd, WVTActionvGUIDPtr, trustDataPtr);
 
                                     // A failing first call leaves the result empty, so the caller
                                     // sees no certificates and rejects the file.
@@ -391,7 +391,7 @@ namespace PrivacyCore.Helper
                                             // signature.
                                             trustData.hWVTStateData = IntPtr.Zero;
                                             Marshal.StructureToPtr(trustData, trustDataPtr, false);
-                                            status = WinVerifyTrust(result1, WVTActionvGUIDPtr, trustDataPtr);
+                                            status = WinVerifyTrust(hWnd, WVTActionvGUIDPtr, trustDataPtr);
 
                                             try
                                             {
@@ -476,7 +476,7 @@ namespace PrivacyCore.Helper
                                                 // opened by the verify call.
                                                 trustData.dwStateAction = WTD_STATEACTION_CLOSE;
                                                 Marshal.StructureToPtr(trustData, trustDataPtr, false);
-                                                status = WinVerifyTrust(result1, WVTActionvGUIDPtr, trustDataPtr);
+                                                status = WinVerifyTrust(hWnd, WVTActionvGUIDPtr, trustDataPtr);
                                             }
 
                                         }
