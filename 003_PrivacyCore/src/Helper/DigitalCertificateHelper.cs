@@ -571,7 +571,7 @@ namespace PrivacyCore.Helper
                     }
                     // Attributes absent from the name stay null, and null never equals an approved
                     // name unless the list holds a null.
-                    var subjectAttributes = new CertificateSubject
+                    result = new CertificateSubject
                     {
                         CN = GetAttributeValue(parts, "CN"),
                         OU = GetAttributeValue(parts, "OU"),
@@ -580,7 +580,6 @@ namespace PrivacyCore.Helper
                         O = GetAttributeValue(parts, "O"),
                         S = GetAttributeValue(parts, "S")
                     };
-                    result = subjectAttributes;
                 }
                 catch (Exception ex)
                 {
