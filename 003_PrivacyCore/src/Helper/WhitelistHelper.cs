@@ -193,7 +193,7 @@ namespace PrivacyCore.Helper
                 // A seed list in the application folder is copied in when present; otherwise an
                 // empty file is created. Nothing happens if the target exists or the folder is
                 // missing.
-                var messagesPath = Generic.GetApplicationFolder() + @"\CookieWhitelist.txt";
+                var seedListPath = Generic.GetApplicationFolder() + @"\CookieWhitelist.txt";
 
                 var path = Generic.GetCookieWhitelistPath();
                 var folder = Generic.GetApplicationFolder();
@@ -205,9 +205,9 @@ namespace PrivacyCore.Helper
 
                 if (System.IO.Directory.Exists(folder))
                 {
-                    if (System.IO.File.Exists(messagesPath))
+                    if (System.IO.File.Exists(seedListPath))
                     {
-                        System.IO.File.Copy(messagesPath, path, true);
+                        System.IO.File.Copy(seedListPath, path, true);
                     }
                     else
                     {
