@@ -140,8 +140,7 @@ namespace PrivacyCore.Helper
                     else
                     {
                         status = true;
-                        string line = rawUrl;
-                        System.IO.File.AppendAllLines(Generic.GetCookieWhitelistPath(), new string[] { line });
+                        System.IO.File.AppendAllLines(Generic.GetCookieWhitelistPath(), new string[] { rawUrl });
                     }
                 }
             }
