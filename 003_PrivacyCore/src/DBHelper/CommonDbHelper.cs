@@ -109,7 +109,7 @@ namespace PrivacyCore.DBHelper
                         var backDt = now.AddMonths(-months);
                         if (backDt.Day != 1)
                             backDt = new DateTime(backDt.Year, backDt.Month, 1);
-                        DeleteRecords(backDt, "EllaLioEntries", "EllaLioEntryDate");
+                        DeleteRecords(backDt, DBTables.EllaLioEntries, EllaLioEntryKey.EllaLioEntryDate);
                     }
                 });
             }
