@@ -115,7 +115,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
             Dictionary<string, string> configStatus = null;
             try
             {
-                browserStatus = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out BrowserDetails disableFingers);
+                browserStatus = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out BrowserDetails defaultBrowser);
                 // The detected browsers are also published on the SDK's static property for other
                 // parts of the SDK.
                 PrivacySDK.PrivacySDK.BrowserDetails = browserStatus;
@@ -431,15 +431,15 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                 var fingerObjects = PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValues(fingerKeys);
                 // The test is "any of the five keys reads true" after lower-casing and trimming,
                 // so a single protected browser keeps the current count running.
-                bool fingerAllConfigVlaues = fingerObjects?.Any(a => a.Value?.ToLower()?.Trim() == "true") == true;
-                int unprotectedCount = 0;
-                Int32.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(ConfigKey.TrackingAttemptsBlocked_CurrentID), out unprotectedCount);
+                bool anyProtectionOn = fingerObjects?.Any(a => a.Value?.ToLower()?.Trim() == "true") == true;
+                int blockedTrackerCount = 0;
+                Int32.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(ConfigKey.TrackingAttemptsBlocked_CurrentID), out blockedTrackerCount);
 
                 // The running tracker count is handed to UpdateLastTrackerCount and then reset to
                 // zero only when no browser has protection switched on.
-                if (!fingerAllConfigVlaues)
+                if (!anyProtectionOn)
                 {
-                    PrivacyCore.PrivacyCore.Instance.TrackingHelper.UpdateLastTrackerCount(unprotectedCount);
+                    PrivacyCore.PrivacyCore.Instance.TrackingHelper.UpdateLastTrackerCount(blockedTrackerCount);
                     PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey(ConfigKey.TrackingAttemptsBlocked_CurrentID, "0");
                 }
 
@@ -521,7 +521,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
             List<UninstalledExtension> result = null;
             try
             {
-                var firefox = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out BrowserDetails disableFingers).FirstOrDefault(b => b.Browser == Browsers.MozillaFirefox);
+                var firefox = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetBrowsers(out BrowserDetails defaultBrowser).FirstOrDefault(b => b.Browser == Browsers.MozillaFirefox);
                 if (firefox != null)
                 {
                     result = new List<UninstalledExtension>();
