@@ -49,8 +49,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
             {
                 obj = (ExpandoObject)tArgs;
                 var kv = obj.FirstOrDefault(f => f.Key == "operation");
-                string opearions = Extensions.String(kv.Value);
-                inValue = Extensions.String(opearions).ToLower().Trim();
+                inValue = Extensions.String(kv.Value).ToLower().Trim();
             }
             try
             {
@@ -82,8 +81,8 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                         }
                         break;
                     case "window.onload":
-                        var wn = (ExpandoObject)tArgs;
-                        double w = Convert.ToDouble(wn.FirstOrDefault(f => f.Key == "width").Value), h = Convert.ToDouble(wn.FirstOrDefault(f => f.Key == "height").Value);
+                        var windowArgs = (ExpandoObject)tArgs;
+                        double w = Convert.ToDouble(windowArgs.FirstOrDefault(f => f.Key == "width").Value), h = Convert.ToDouble(windowArgs.FirstOrDefault(f => f.Key == "height").Value);
                         // Window properties and browser script calls must run on the UI thread, so
                         // they are marshalled through CustDispatcher.
                         mainApp.CustDispatcher.Invoke(new Action(() =>
