@@ -109,12 +109,12 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                             // An absent "operation" key gives an empty operation, which matches no
                             // case, so the callback is never run.
                             var operation = operationData.Value.String();
-                            operation = operation.String().ToLower().Trim();
+                            operation = operation.ToLower().Trim();
 
                             // click handlers
                             var clickOperationData = argsData.FirstOrDefault(f => f.Key == "clickOperation");
                             var clickOperation = clickOperationData.Value.String();
-                            clickOperation = clickOperation.String().ToLower().Trim();
+                            clickOperation = clickOperation.ToLower().Trim();
 
 
                             // Only "load" and "getinitdata" answer the callback; the close and
@@ -122,24 +122,22 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                             switch (operation)
                             {
                                 case "load":
-                                    double w_ = 360;
-                                    double h_ = 265;
+                                    double w = 360;
+                                    double h = 265;
 
-                                    var argsData_ = (ExpandoObject)tArgs;
-
-                                    var widthData_ = argsData_.FirstOrDefault(f => f.Key.String().ToLower().Trim() == "width");
-                                    w_ = Convert.ToDouble(widthData_.Value);
-                                    var heightData_ = argsData_.FirstOrDefault(f => f.Key.String().ToLower().Trim() == "height");
-                                    h_ = Convert.ToDouble(heightData_.Value);
+                                    var widthData = argsData.FirstOrDefault(f => f.Key.String().ToLower().Trim() == "width");
+                                    w = Convert.ToDouble(widthData.Value);
+                                    var heightData = argsData.FirstOrDefault(f => f.Key.String().ToLower().Trim() == "height");
+                                    h = Convert.ToDouble(heightData.Value);
 
                                     // Same zero fallback as "window.onload": a missing size
                                     // becomes 360 x 265.
-                                    w_ = (w_ == 0) ? 360 : w_;
-                                    h_ = (h_ == 0) ? 265 : h_;
+                                    w = (w == 0) ? 360 : w;
+                                    h = (h == 0) ? 265 : h;
 
                                     // The size and position are set before the window is made
                                     // visible, so it does not appear at the old size first.
-                                    UpdateNotificationSize(w_, h_);
+                                    UpdateNotificationSize(w, h);
 
                                     // AppOpacity is set on the window's own dispatcher because it
                                     // is a UI property.
