@@ -113,17 +113,14 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
             {
                 var interval = PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.TrackingAttemptInterval);
 
-                bool _startMIDALINAtBoot = false;
+                bool startMIDALINAtBoot = false;
                 // TryParse leaves false when the config value is missing or not a boolean, so
                 // unset preferences show as off.
-                bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.StartMIDALINAtBoot), out _startMIDALINAtBoot);
-                var startMIDALINAtBoot = _startMIDALINAtBoot;
-                bool _minimizedAtStart = false;
-                bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.MinimizedAtStart), out _minimizedAtStart);
-                var minimizedAtStart = _minimizedAtStart;
-                bool _notifyfingerprintchanges = false;
-                bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.IsFingerprintNotify), out _notifyfingerprintchanges);
-                var notifyfingerprintchanges = _notifyfingerprintchanges;
+                bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.StartMIDALINAtBoot), out startMIDALINAtBoot);
+                bool minimizedAtStart = false;
+                bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.MinimizedAtStart), out minimizedAtStart);
+                bool notifyfingerprintchanges = false;
+                bool.TryParse(PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(ConfigKey.IsFingerprintNotify), out notifyfingerprintchanges);
                 var license = PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKCUKeyValue(ConfigKey.ActivationKey).String();
                 var version = PrivacyCore.PrivacyCore.Instance?.RegistryHelper?.GetHKLMKeyValue("DisplayVersion");
                 // This line and the language lookup below dereference Instance and RegistryHelper
