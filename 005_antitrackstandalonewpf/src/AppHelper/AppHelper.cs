@@ -71,23 +71,23 @@ namespace antitrack_standalone_wpf.AppHelper
                 dict?.TryGetValue(ConfigKey.IsSaveMySetting, out isSaveMySetting);
                 bool.TryParse(isSaveMySetting, out var saveMySetting);
 
-                object obj = null;
+                object dataToDelete = null;
                 string ccSetting = string.Empty;
                 dict?.TryGetValue(ccSettingKey, out ccSetting);
                 if (mySettings != null)
                 {
-                    obj = mySettings;
+                    dataToDelete = mySettings;
                 }
                 else if (saveMySetting && !string.IsNullOrEmpty(ccSetting) && ccSetting != "null")
                 {
-                    obj = JsonConvert.DeserializeObject(ccSetting);
+                    dataToDelete = JsonConvert.DeserializeObject(ccSetting);
                 }
 
                 jsonString = JsonConvert.SerializeObject(new
                 {
                     Browser = browser,
                     IsSaveMySetting = saveMySetting,
-                    DataToDelete = obj
+                    DataToDelete = dataToDelete
                 });
             }
             catch (Exception ex)
@@ -310,7 +310,7 @@ namespace antitrack_standalone_wpf.AppHelper
                     
                     response.Close();
 
-                    var cert = request?.ServicePoint?.Certificate as X509Certificate;
+                    var cert = request?.ServicePoint?.Certificate;
                     if (cert != null)
                     {
                         var x509 = new X509Certificate2(cert);
