@@ -1743,7 +1743,7 @@ namespace antitrack_standalone_wpf
                 {
                     Task.Factory.StartNew(PrivacySDK.PrivacySDK.Instance.BrowserExtensionHelper.ObfuscateRequestedBrowsers);
                     bool.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(Constants.ConfigKey.IsFingerprintNotify), out bool isFNotify);
-                    var rawBehaviour = PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(Constants.ConfigKey.TrackignDetailsAutomatic);
+                    PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(Constants.ConfigKey.TrackignDetailsAutomatic);
                     if (protectionStatus)
                     {
                         if (isFNotify)

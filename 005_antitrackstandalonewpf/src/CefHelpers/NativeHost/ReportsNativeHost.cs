@@ -185,7 +185,7 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
                         }
                         else if (tabName == "fingerprintchange")
                         {
-                            var obfusecationsData = UpdateObfuscationRecords(0, initialDataCount);
+                            UpdateObfuscationRecords(0, initialDataCount);
                             // This branch answers with an empty argument list, so the page gets
                             // only the signal that the callback ran.
                             result = await cbk.ExecuteAsync(new List<string>());
