@@ -357,14 +357,14 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
 
                     if (!callbackSending)
                     {
-                        var asi = (IJavascriptCallback)tCallback;
+                        var callback = (IJavascriptCallback)tCallback;
 
-                        if (tCallback != null && asi.CanExecute)
+                        if (tCallback != null && callback.CanExecute)
                         {
                             if (noArgs)
-                                asi.ExecuteAsync();
+                                callback.ExecuteAsync();
                             else
-                                asi.ExecuteAsync(new List<string>() { ipmCallback == null ? "" : ipmCallback.description, ipmCallback == null ? "{}" : JsonConvert.SerializeObject(ipmCallback) });
+                                callback.ExecuteAsync(new List<string>() { ipmCallback == null ? "" : ipmCallback.description, ipmCallback == null ? "{}" : JsonConvert.SerializeObject(ipmCallback) });
                         }
                     }
 
@@ -372,14 +372,14 @@ namespace antitrack_standalone_wpf.CefHelpers.NativeHost
             }
             catch (Exception ex)
             {
-                var asi = (IJavascriptCallback)tCallback;
+                var callback = (IJavascriptCallback)tCallback;
                 PrivacyCore.PrivacyCore.Instance.LogHelper.Logger.Error(ex, "IPMNativeHost => asyncCall");
-                if (tCallback != null && asi.CanExecute)
+                if (tCallback != null && callback.CanExecute)
                 {
                     if (noArgs)
-                        asi.ExecuteAsync();
+                        callback.ExecuteAsync();
                     else
-                        asi.ExecuteAsync(new List<string>() { ex.Message, JsonConvert.SerializeObject(new IPMCallback() { code = "0", description = ex.Message }) });
+                        callback.ExecuteAsync(new List<string>() { ex.Message, JsonConvert.SerializeObject(new IPMCallback() { code = "0", description = ex.Message }) });
                 }
             }
         }
