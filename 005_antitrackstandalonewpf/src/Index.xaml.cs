@@ -1675,7 +1675,7 @@ namespace antitrack_standalone_wpf
         /// sets timer param for browsers cookie clearing schedule timer.
         /// </summary>
         /// <param name="timer"></param>
-        /// <param name="interval"></param>
+        /// <param name="intervalHour"></param>
         public void SetSchedulingTimer(Browsers browser, System.Timers.Timer timer, int intervalHour)
         {
             try
