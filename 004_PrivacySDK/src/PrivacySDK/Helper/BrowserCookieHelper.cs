@@ -350,7 +350,6 @@ namespace PrivacySDK.Helper
 
         private List<string> ReadDefaultCookieWhiteListEntry()
         {
-            List<string> listWhiteList = new List<string>();
             try
             {
                 var whiteListFiles = PrivacyCore.PrivacyCore.Instance?.GetDefaultCookieWhitelistPath();
@@ -619,7 +618,6 @@ namespace PrivacySDK.Helper
             List<string> listWhiteList = new List<string>();
             try
             {
-                var appPath = Environment.GetEnvironmentVariable("appdata");
                 string whiteListPath = PrivacyCore.PrivacyCore.Instance?.WhitelistHelper.GetCookieWhitelistPath();
                 var defaultWhiteList = PrivacyCore.PrivacyCore.Instance?.GetDefaultCookieWhitelistPath();
 
@@ -656,7 +654,7 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                string xchkcookiefile = File.ReadAllText(file.FullName.ToString());
+                string xchkcookiefile = File.ReadAllText(file.FullName);
                 bool IsFilePresent = false;
                 foreach (string xentry in CookieWhitelist)
                 {
@@ -1202,8 +1200,7 @@ namespace PrivacySDK.Helper
                                 break;
                             case BrowserAttribute.HTTPCookies:
                                 strEntireFile = dirFirefoxAppData;
-                                string q = strEntireFile + @"\cookies.sqlite";
-                                DeleteFFCookiesDB(q);
+                                DeleteFFCookiesDB(strEntireFile + @"\cookies.sqlite");
                                 PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.UpdateValueByKey("CookiesLastCleared", Convert.ToString(Extension.LocalToEpochNoNull(DateTime.Now)));
                                 break;
                             case BrowserAttribute.MicrosoftSilverlight:
