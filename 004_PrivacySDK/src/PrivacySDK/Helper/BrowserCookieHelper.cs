@@ -664,8 +664,8 @@ namespace PrivacySDK.Helper
                     // The text after the last dot is dropped before building the pattern. For
                     // example, "example.com" gives "example", and an entry with no dot is used
                     // whole.
-                    string xchkcookiefile1 = dotIndex < 0 ? xentry : xentry.Substring(0, dotIndex);
-                    string xregexpattern = @"w*(" + xchkcookiefile1 + @"[[0-9]*].xml)$";
+                    string xentryname = dotIndex < 0 ? xentry : xentry.Substring(0, dotIndex);
+                    string xregexpattern = @"w*(" + xentryname + @"[[0-9]*].xml)$";
                     if (Regex.IsMatch(Path.GetFileName(file.FullName), xregexpattern) || xchkcookiefile.Contains(xentry) == true)
                     {
                         IsFilePresent = true;
@@ -1769,38 +1769,38 @@ namespace PrivacySDK.Helper
             {
                 // An unrecognised browser gets an empty config key.
                 SaveSettingsStatusToDB(settingsstatusentity, issavemysetting, browser);
-                int actualDiff = 0;
+                int afterClear = 0;
                 int beforeClear = 0;
                 switch (browser)
                 {
                     case Browsers.GoogleChrome:
                         beforeClear = GetGoogleChromeCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "chrome.exe");
-                        actualDiff = GetGoogleChromeCookieCount();
+                        afterClear = GetGoogleChromeCookieCount();
                         break;
                     case Browsers.MozillaFirefox:
                         beforeClear = GetMozillaFirefoxCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "firefox.exe");
-                        actualDiff = GetMozillaFirefoxCookieCount();
+                        afterClear = GetMozillaFirefoxCookieCount();
                         break;
                     case Browsers.Opera:
                         beforeClear = GetOperaCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "opera.exe");
-                        actualDiff = GetOperaCookieCount();
+                        afterClear = GetOperaCookieCount();
                         break;
                     case Browsers.InternetExplorer:
                         beforeClear = GetIECookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "iexplore.exe");
-                        actualDiff = GetIECookieCount();
+                        afterClear = GetIECookieCount();
                         break;
                     case Browsers.MicrosoftEdge:
                         beforeClear = GetEdgeCookieCount();
                         ClearBrowserHistoryAndStoredData(attributes, "microsoftedge.exe");
-                        actualDiff = GetEdgeCookieCount();
+                        afterClear = GetEdgeCookieCount();
                         break;
                 }
 
-                return (beforeClear - actualDiff) <= 0 ? 0 : (beforeClear - actualDiff);
+                return (beforeClear - afterClear) <= 0 ? 0 : (beforeClear - afterClear);
             }
             catch (Exception ex)
             {
