@@ -453,7 +453,7 @@ namespace PrivacySDK.Helper
                                 dynamic level4 = JsonConvert.DeserializeObject(level3.Value.ToString());
                                 foreach (JProperty level5 in level4)
                                 {
-                                    if (level5.Path.ToString().ToLower() == ExtensionID.ToLower())
+                                    if (level5.Path.ToLower() == ExtensionID.ToLower())
                                     {
                                         dynamic level6 = JsonConvert.DeserializeObject(level5.Value.ToString());
                                         string isManifest = Convert.ToString(level6["is_pending_third_party_install"]);
@@ -1106,7 +1106,7 @@ namespace PrivacySDK.Helper
                     // This pause runs for each font, so a list of n fonts takes at least n*120 ms,
                     // e.g. 600 ms for 5.
                     Thread.Sleep(120);
-                    string fontPath = Path.Combine(localPath, font.ToString());
+                    string fontPath = Path.Combine(localPath, font);
 
                     if (File.Exists(fontPath))
                     {
@@ -1302,8 +1302,6 @@ namespace PrivacySDK.Helper
             try
             {
 
-                var productFolderPath = PrivacyCore.PrivacyCore.Instance.GetLocalAppProductFolderPath();
-
                 var operapath = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetOperaExtensionPath();
 
                 return PrivacyCore.PrivacyCore.Instance.BrowserHelper.LaunchBrowserForSearch(false, operapath, PrivacyCore.Models.Constants.BrowserNames.OperaStable);
@@ -1445,7 +1443,7 @@ namespace PrivacySDK.Helper
 
                                 foreach (JProperty level5 in level4)
                                 {
-                                    if (level5?.Path?.ToString().ToLower() == ExtensionID.ToLower())
+                                    if (level5?.Path?.ToLower() == ExtensionID.ToLower())
                                     {
                                         dynamic level6 = JsonConvert.DeserializeObject(level5?.Value?.ToString());
                                         foreach (JProperty level7 in level6)
@@ -1485,8 +1483,6 @@ namespace PrivacySDK.Helper
         {
             try
             {
-
-                Random rand1 = new Random();
 
                 string localBasePath = String.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
                 localBasePath = string.IsNullOrWhiteSpace(localBasePath) ? string.Empty : localBasePath.Trim('\"');
@@ -1531,7 +1527,6 @@ namespace PrivacySDK.Helper
                         // The return value and the last error are not checked. A file name is
                         // recorded in FontList even if AddFontResource failed.
                         AddFontResource(randFont);
-                        var lastrv = Marshal.GetLastWin32Error();
                         currentFonts.Add(Path.GetFileName(randFont));
                     }
                 }
