@@ -438,10 +438,10 @@ namespace PrivacySDK.Helper
                 if (string.IsNullOrWhiteSpace(prefFilePath) || !File.Exists(prefFilePath))
                     return false;
 
-                dynamic outKeys1 = JsonConvert.DeserializeObject(File.ReadAllText(prefFilePath));
+                dynamic preferencesJson = JsonConvert.DeserializeObject(File.ReadAllText(prefFilePath));
                 bool foundExtension = false, states = false;
 
-                foreach (JProperty level1 in outKeys1)
+                foreach (JProperty level1 in preferencesJson)
                 {
                     if (level1.Path.ToLower() == "extensions")
                     {
@@ -600,16 +600,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateChromeFingerprint(extensionId, true);
+                isObfuscated = ObfuscateChromeFingerprint(extensionId, true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.GoogleChrome);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -684,16 +684,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateOperaFingerprint(extensionId, true);
+                isObfuscated = ObfuscateOperaFingerprint(extensionId, true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.Opera);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -760,16 +760,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateFirefoxFingerprint(extensionId, true);
+                isObfuscated = ObfuscateFirefoxFingerprint(extensionId, true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.MozillaFirefox);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -827,16 +827,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateIEFingerprint(true);
+                isObfuscated = ObfuscateIEFingerprint(true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.InternetExplorer);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -877,16 +877,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateEdgeFingerprint(true);
+                isObfuscated = ObfuscateEdgeFingerprint(true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.MicrosoftEdge);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -1360,11 +1360,11 @@ namespace PrivacySDK.Helper
                 // rewrites every double-quoted span in extensions.json before parsing. If a change
                 // makes the text invalid JSON, the parse throws and the method returns an empty
                 // string, which every caller reads as "not true".
-                dynamic outKeys1 = JsonConvert.DeserializeObject(Regex.Replace(File.ReadAllText(firefoxExtensionjson), @"@""(?:""""|[^""])*""", @"\\", RegexOptions.IgnorePatternWhitespace));
+                dynamic extensionsJson = JsonConvert.DeserializeObject(Regex.Replace(File.ReadAllText(firefoxExtensionjson), @"@""(?:""""|[^""])*""", @"\\", RegexOptions.IgnorePatternWhitespace));
                 string manifestValueActive = string.Empty;
                 bool foundIt = false;
 
-                foreach (var c in outKeys1)
+                foreach (var c in extensionsJson)
                 {
                     if (c.Path == "addons")
                     {
@@ -1427,9 +1427,9 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                dynamic outKeys1 = JsonConvert.DeserializeObject(File.ReadAllText(filePath));
+                dynamic preferencesJson = JsonConvert.DeserializeObject(File.ReadAllText(filePath));
 
-                foreach (JProperty level1 in outKeys1)
+                foreach (JProperty level1 in preferencesJson)
                 {
                     if (level1?.Path?.ToLower() == "extensions")
                     {
