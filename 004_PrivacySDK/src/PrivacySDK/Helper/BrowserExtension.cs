@@ -17,7 +17,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Convert = System.Convert;
-using String = PrivacyCore.Helper.Extensions;
+using Extension = PrivacyCore.Helper.Extensions;
 
 namespace PrivacySDK.Helper
 {
@@ -1028,7 +1028,7 @@ namespace PrivacySDK.Helper
             try
             {
 
-                string localBasePath = String.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
+                string localBasePath = Extension.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
                 localBasePath = string.IsNullOrWhiteSpace(localBasePath) ? string.Empty : localBasePath.Trim('\"');
 
                 var fontsDirectory = PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue("Fonts_Path");
@@ -1404,7 +1404,7 @@ namespace PrivacySDK.Helper
 
                 // The raw JSON token text, such as "True" or "true", passes through LTString
                 // before callers compare it with "true". Callers depend on that normalisation.
-                return String.LTString(manifestValueActive);
+                return Extension.LTString(manifestValueActive);
             }
             catch (Exception e)
             {
@@ -1484,7 +1484,7 @@ namespace PrivacySDK.Helper
             try
             {
 
-                string localBasePath = String.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
+                string localBasePath = Extension.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
                 localBasePath = string.IsNullOrWhiteSpace(localBasePath) ? string.Empty : localBasePath.Trim('\"');
 
                 // Fonts are loaded from Resources\Fonts under the HKLM InstallLocation. With no
@@ -1606,7 +1606,7 @@ namespace PrivacySDK.Helper
                     // moved into tracking and reset to "0" before the new record is written. A bad
                     // value parses to 0.
                     int currentTrackingID;
-                    int.TryParse(String.String(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue("TrackingAttemptsBlocked_CurrentID")), out currentTrackingID);
+                    int.TryParse(Extension.String(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue("TrackingAttemptsBlocked_CurrentID")), out currentTrackingID);
                     PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey("TrackingAttemptsBlocked_CurrentID", "0");
                     PrivacyCore.PrivacyCore.Instance.TrackingHelper.UpdateLastTrackerCount(currentTrackingID);
 
