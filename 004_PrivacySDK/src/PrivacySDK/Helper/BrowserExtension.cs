@@ -17,7 +17,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Convert = System.Convert;
-using String = PrivacyCore.Helper.Extensions;
+using Extension = PrivacyCore.Helper.Extensions;
 
 namespace PrivacySDK.Helper
 {
@@ -438,10 +438,10 @@ namespace PrivacySDK.Helper
                 if (string.IsNullOrWhiteSpace(prefFilePath) || !File.Exists(prefFilePath))
                     return false;
 
-                dynamic outKeys1 = JsonConvert.DeserializeObject(File.ReadAllText(prefFilePath));
+                dynamic preferencesJson = JsonConvert.DeserializeObject(File.ReadAllText(prefFilePath));
                 bool foundExtension = false, states = false;
 
-                foreach (JProperty level1 in outKeys1)
+                foreach (JProperty level1 in preferencesJson)
                 {
                     if (level1.Path.ToLower() == "extensions")
                     {
@@ -453,7 +453,7 @@ namespace PrivacySDK.Helper
                                 dynamic level4 = JsonConvert.DeserializeObject(level3.Value.ToString());
                                 foreach (JProperty level5 in level4)
                                 {
-                                    if (level5.Path.ToString().ToLower() == ExtensionID.ToLower())
+                                    if (level5.Path.ToLower() == ExtensionID.ToLower())
                                     {
                                         dynamic level6 = JsonConvert.DeserializeObject(level5.Value.ToString());
                                         string isManifest = Convert.ToString(level6["is_pending_third_party_install"]);
@@ -600,16 +600,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateChromeFingerprint(extensionId, true);
+                isObfuscated = ObfuscateChromeFingerprint(extensionId, true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.GoogleChrome);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -684,16 +684,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateOperaFingerprint(extensionId, true);
+                isObfuscated = ObfuscateOperaFingerprint(extensionId, true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.Opera);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -760,16 +760,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateFirefoxFingerprint(extensionId, true);
+                isObfuscated = ObfuscateFirefoxFingerprint(extensionId, true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.MozillaFirefox);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -827,16 +827,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateIEFingerprint(true);
+                isObfuscated = ObfuscateIEFingerprint(true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.InternetExplorer);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -877,16 +877,16 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                bool flag;
+                bool isObfuscated;
 
-                flag = ObfuscateEdgeFingerprint(true);
+                isObfuscated = ObfuscateEdgeFingerprint(true);
 
-                if (flag)
+                if (isObfuscated)
                 {
                     InsertFingerprintChangeRecordToDB(Browsers.MicrosoftEdge);
                 }
 
-                return flag;
+                return isObfuscated;
             }
             catch (Exception e)
             {
@@ -1028,7 +1028,7 @@ namespace PrivacySDK.Helper
             try
             {
 
-                string localBasePath = String.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
+                string localBasePath = Extension.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
                 localBasePath = string.IsNullOrWhiteSpace(localBasePath) ? string.Empty : localBasePath.Trim('\"');
 
                 var fontsDirectory = PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue("Fonts_Path");
@@ -1106,7 +1106,7 @@ namespace PrivacySDK.Helper
                     // This pause runs for each font, so a list of n fonts takes at least n*120 ms,
                     // e.g. 600 ms for 5.
                     Thread.Sleep(120);
-                    string fontPath = Path.Combine(localPath, font.ToString());
+                    string fontPath = Path.Combine(localPath, font);
 
                     if (File.Exists(fontPath))
                     {
@@ -1302,8 +1302,6 @@ namespace PrivacySDK.Helper
             try
             {
 
-                var productFolderPath = PrivacyCore.PrivacyCore.Instance.GetLocalAppProductFolderPath();
-
                 var operapath = PrivacyCore.PrivacyCore.Instance.BrowserHelper.GetOperaExtensionPath();
 
                 return PrivacyCore.PrivacyCore.Instance.BrowserHelper.LaunchBrowserForSearch(false, operapath, PrivacyCore.Models.Constants.BrowserNames.OperaStable);
@@ -1362,11 +1360,11 @@ namespace PrivacySDK.Helper
                 // rewrites every double-quoted span in extensions.json before parsing. If a change
                 // makes the text invalid JSON, the parse throws and the method returns an empty
                 // string, which every caller reads as "not true".
-                dynamic outKeys1 = JsonConvert.DeserializeObject(Regex.Replace(File.ReadAllText(firefoxExtensionjson), @"@""(?:""""|[^""])*""", @"\\", RegexOptions.IgnorePatternWhitespace));
+                dynamic extensionsJson = JsonConvert.DeserializeObject(Regex.Replace(File.ReadAllText(firefoxExtensionjson), @"@""(?:""""|[^""])*""", @"\\", RegexOptions.IgnorePatternWhitespace));
                 string manifestValueActive = string.Empty;
                 bool foundIt = false;
 
-                foreach (var c in outKeys1)
+                foreach (var c in extensionsJson)
                 {
                     if (c.Path == "addons")
                     {
@@ -1406,7 +1404,7 @@ namespace PrivacySDK.Helper
 
                 // The raw JSON token text, such as "True" or "true", passes through LTString
                 // before callers compare it with "true". Callers depend on that normalisation.
-                return String.LTString(manifestValueActive);
+                return Extension.LTString(manifestValueActive);
             }
             catch (Exception e)
             {
@@ -1429,9 +1427,9 @@ namespace PrivacySDK.Helper
         {
             try
             {
-                dynamic outKeys1 = JsonConvert.DeserializeObject(File.ReadAllText(filePath));
+                dynamic preferencesJson = JsonConvert.DeserializeObject(File.ReadAllText(filePath));
 
-                foreach (JProperty level1 in outKeys1)
+                foreach (JProperty level1 in preferencesJson)
                 {
                     if (level1?.Path?.ToLower() == "extensions")
                     {
@@ -1445,7 +1443,7 @@ namespace PrivacySDK.Helper
 
                                 foreach (JProperty level5 in level4)
                                 {
-                                    if (level5?.Path?.ToString().ToLower() == ExtensionID.ToLower())
+                                    if (level5?.Path?.ToLower() == ExtensionID.ToLower())
                                     {
                                         dynamic level6 = JsonConvert.DeserializeObject(level5?.Value?.ToString());
                                         foreach (JProperty level7 in level6)
@@ -1486,9 +1484,7 @@ namespace PrivacySDK.Helper
             try
             {
 
-                Random rand1 = new Random();
-
-                string localBasePath = String.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
+                string localBasePath = Extension.String(PrivacyCore.PrivacyCore.Instance.RegistryHelper.GetHKLMKeyValue("InstallLocation"));
                 localBasePath = string.IsNullOrWhiteSpace(localBasePath) ? string.Empty : localBasePath.Trim('\"');
 
                 // Fonts are loaded from Resources\Fonts under the HKLM InstallLocation. With no
@@ -1531,7 +1527,6 @@ namespace PrivacySDK.Helper
                         // The return value and the last error are not checked. A file name is
                         // recorded in FontList even if AddFontResource failed.
                         AddFontResource(randFont);
-                        var lastrv = Marshal.GetLastWin32Error();
                         currentFonts.Add(Path.GetFileName(randFont));
                     }
                 }
@@ -1611,7 +1606,7 @@ namespace PrivacySDK.Helper
                     // moved into tracking and reset to "0" before the new record is written. A bad
                     // value parses to 0.
                     int currentTrackingID;
-                    int.TryParse(String.String(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue("TrackingAttemptsBlocked_CurrentID")), out currentTrackingID);
+                    int.TryParse(Extension.String(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue("TrackingAttemptsBlocked_CurrentID")), out currentTrackingID);
                     PrivacyCore.PrivacyCore.Instance.ConfigHelper.UpdateValueByKey("TrackingAttemptsBlocked_CurrentID", "0");
                     PrivacyCore.PrivacyCore.Instance.TrackingHelper.UpdateLastTrackerCount(currentTrackingID);
 
