@@ -1743,7 +1743,6 @@ namespace antitrack_standalone_wpf
                 {
                     Task.Factory.StartNew(PrivacySDK.PrivacySDK.Instance.BrowserExtensionHelper.ObfuscateRequestedBrowsers);
                     bool.TryParse(PrivacyCore.PrivacyCore.Instance.ConfigHelper.GetValue(Constants.ConfigKey.IsFingerprintNotify), out bool isFNotify);
-                    PrivacyCore.PrivacyCore.Instance?.ConfigHelper?.GetValue(Constants.ConfigKey.TrackignDetailsAutomatic);
                     if (protectionStatus)
                     {
                         if (isFNotify)
